@@ -1,0 +1,147 @@
+using System.Windows.Input;
+using System.ComponentModel;
+using Tordarix.BulkUSB;
+using Tordarix.DetectorTools.Resources;
+using System.Windows;
+using System;
+
+namespace DetectorTools
+{
+    public class SupportDevice
+    {
+        public int Id;
+        public int BrandId;
+        public string Name;
+        public bool WindowsSup;
+        public bool OSXSup;
+    }
+
+    public class AboutWindowViewModel : INotifyPropertyChanged
+    {
+        private AboutWindow win;
+        private BootDeviceController controller;
+        private SupportedDeviceInfo[] SupportedDevices;
+        private RelayCommand getSupportedDevicesCommand;
+        private RelayCommand closeCommand;
+        private int progressValue;
+        private int progressMax;
+        private bool progressIndeterminate;
+        private Visibility progressVisibility;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public AboutWindowViewModel(AboutWindow win, BootDeviceController controller)
+        {
+            this.win = win;
+            this.controller = controller;
+            this.controller.OnUpdate += new BootDeviceController.UpdateCallback(this.controller_OnUpdate);
+            this.controller.OnAllOperationsComplete += new BootDeviceController.ResultsCallback(this.controller_OnAllOperationsComplete);
+        }
+
+        public bool ProgressIndeterminate
+        {
+            get => this.progressIndeterminate;
+            set
+            {
+                if (this.progressIndeterminate == value)
+                    return;
+                this.progressIndeterminate = value;
+                this.InvokePropertyChanged("ProgressIndeterminate");
+            }
+        }
+
+        public int ProgressValue
+        {
+            get => this.progressValue;
+            set
+            {
+                if (this.progressValue == value)
+                    return;
+                this.progressValue = value;
+                this.InvokePropertyChanged("ProgressValue");
+            }
+        }
+
+        public int ProgressMax
+        {
+            get => this.progressMax;
+            set
+            {
+                if (this.progressMax == value)
+                    return;
+                this.progressMax = value;
+                this.InvokePropertyChanged("ProgressMax");
+            }
+        }
+
+        public Visibility ProgressVisibility
+        {
+            get => this.progressVisibility;
+            set
+            {
+                if (this.progressVisibility == value)
+                    return;
+                this.progressVisibility = value;
+                this.InvokePropertyChanged("ProgressVisibility");
+            }
+        }
+
+        public void Close()
+        {
+            this.controller.OnUpdate -= new BootDeviceController.UpdateCallback(this.controller_OnUpdate);
+            this.controller.OnAllOperationsComplete -= new BootDeviceController.ResultsCallback(this.controller_OnAllOperationsComplete);
+        }
+
+        private void controller_OnUpdate(
+          BootDevice device,
+          string message,
+          int value,
+          int total)
+        {
+            if (value == -1 || total == -1)
+            {
+                this.ProgressIndeterminate = true;
+            }
+            else
+            {
+                this.ProgressIndeterminate = false;
+                this.ProgressValue = value;
+                this.ProgressMax = total;
+            }
+            if (this.ProgressVisibility == Visibility.Visible)
+                return;
+            this.ProgressVisibility = Visibility.Visible;
+        }
+
+        private void controller_OnDeviceDetach(BootDevice device)
+        {
+        }
+
+        private void controller_OnDeviceAttach(BootDevice device)
+        {
+        }
+
+        private void controller_OnAllOperationsComplete(DeviceControllerResult[] results)
+        {
+            foreach (DeviceControllerResult result in results)
+            {
+                if (result.Operation == ControllerOperation.GetSupportedDevices)
+                {
+                    int num = result.Succeeded ? 1 : 0;
+                }
+            }
+            this.ProgressVisibility = Visibility.Hidden;
+            CommandManager.InvalidateRequerySuggested();
+        }
+
+        public ICommand GetSupportedDevicesCommand => (ICommand)this.getSupportedDevicesCommand ?? (ICommand)(this.getSupportedDevicesCommand = new RelayCommand((Action<object>)(param =>
+        {
+            this.controller.Add(ControllerOperation.GetSupportedDevices, default(ModuleId), "Get Supported Devices", (object[])this.SupportedDevices);
+            this.controller.ExecuteOperations(true);
+        })));
+
+        public ICommand CloseCommand => (ICommand)this.closeCommand ?? (ICommand)(this.closeCommand = new RelayCommand((Action<object>)(param => this.win.Close()), (Predicate<object>)(param => !this.controller.IsBusy)));
+
+        private void InvokePropertyChanged(string propertyName) => this.PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(propertyName));
+    }
+}
