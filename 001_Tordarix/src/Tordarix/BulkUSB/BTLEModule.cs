@@ -138,7 +138,7 @@ namespace Tordarix.BulkUSB
 			}
 				
 			if (OnUpdate != null)
-				OnUpdate(dev, API.UpdateOperation.Connecting);
+				OnUpdate(dev, API.UpdateOperation.Connecting, 0, 0);
 
 			//Set baudrate to mode 2
 			UartSetBaudrate(baudrate);

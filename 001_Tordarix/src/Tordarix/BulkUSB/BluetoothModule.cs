@@ -645,7 +645,7 @@ namespace Tordarix.BulkUSB
                     int left = total;
                     UInt16 wBlockNum = 0;
                     int offset = 0;
-                    int blockSize = Math.Min(func.wTransferSize, 960); // Use a max block size of 960
+                    int blockSize = Math.Min((int)func.wTransferSize, 960); // Use a max block size of 960
 
                     while (left > 0)
                     {
@@ -872,7 +872,7 @@ namespace Tordarix.BulkUSB
                     int left = total;
                     UInt16 wBlockNum = 0;
                     int offset = 0;
-                    int blockSize = Math.Min(func.wTransferSize, 960); // Use a max block size of 960
+                    int blockSize = Math.Min((int)func.wTransferSize, 960); // Use a max block size of 960
 
                     while (left > 0)
                     {
@@ -1052,7 +1052,7 @@ namespace Tordarix.BulkUSB
         /// </summary>
         private bool DfuDownload(UInt16 blockNum, byte[] data, int offset, int length)
         {
-            byte[] request = DFU.ClassRequest(DFU.Request.DFU_DNLOAD, blockNum, 0, data, offset, length);
+            byte[] request = DFU.ClassRequest(DFU.Request.DFU_DOWNLOAD, blockNum, 0, data, offset, length);
             byte[] response;
             return DfuRequest(request, out response);
         }
@@ -1487,47 +1487,47 @@ namespace Tordarix.BulkUSB
                             ret = true;
                             break;
                         case 1: // NO_SUCH_VARID
-                            Trace.WriteLine(String.Format("BCCMD error: NO_SUCH_VARID (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: NO_SUCH_VARID (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 2: // TOO_BIG
-                            Trace.WriteLine(String.Format("BCCMD error: TOO_BIG (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: TOO_BIG (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 3: // NO_VALUE
-                            Trace.WriteLine(String.Format("BCCMD error: NO_VALUE (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: NO_VALUE (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 4: // BAD_REQ
-                            Trace.WriteLine(String.Format("BCCMD error: BAD_REQ (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: BAD_REQ (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 5: // NO_ACCESS
-                            Trace.WriteLine(String.Format("BCCMD error: NO_ACCESS (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: NO_ACCESS (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 6: // READ_ONLY
-                            Trace.WriteLine(String.Format("BCCMD error: READ_ONLY (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: READ_ONLY (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 7: // WRITE_ONLY
-                            Trace.WriteLine(String.Format("BCCMD error: WRITE_ONLY (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: WRITE_ONLY (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 8: // ERROR
-                            Trace.WriteLine(String.Format("BCCMD error: ERROR (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: ERROR (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;
                         case 9: // PERMISSION_DENIED
-                            Trace.WriteLine(String.Format("BCCMD error: PERMISSION_DENIED (0x{0:X4})", response_packet.Varid));
+                            System.Diagnostics.Trace.WriteLine(String.Format("BCCMD error: PERMISSION_DENIED (0x{0:X4})", response_packet.Varid));
                             response = null;
                             ret = false;
                             break;

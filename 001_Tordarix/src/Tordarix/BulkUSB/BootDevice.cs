@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows;
 using System.Threading;
-using Tordarix.DetectorTools.Interfaces;
 using Tordarix.DetectorTools.Resources;
 using Tordarix.BulkUSB.Location;
 

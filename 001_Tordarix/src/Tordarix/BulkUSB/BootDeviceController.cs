@@ -8,7 +8,6 @@ using System.Threading;
 
 using Tordarix.BulkUSB.Data;
 using Tordarix.BulkUSB.Location;
-using Tordarix.BulkUSB.SWDL;
 using Tordarix.DetectorTools.Resources;
 
 

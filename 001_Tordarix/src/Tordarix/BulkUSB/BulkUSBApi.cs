@@ -1,18 +1,9 @@
-using Tordarix.Dispatching;
 using Column = System.Windows.Forms.ColumnHeader;
-using Tordarix.Logging;
-using HandleError_Lib;
 using System.Collections.Concurrent;
 using Tordarix;
-using Tordarix.DeviceManager;
-using Tordarix.SystemInformation;
-using Tordarix.XWarePacks.Properties;
 using MySql.Data.MySqlClient;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using static Tordarix.LaserShifter;
 using Tordarix.BulkUSB;
-using Tordarix.MySQL;
-using static Tordarix.SignalDevice;
  
 namespace Tordarix.BulkUSB
 {

@@ -539,7 +539,6 @@ namespace Tordarix.DetectorTools.Resources
             {
                 using (FileStream fsCrypt = File.OpenRead(file))
                 {
-                    int nBuffLen = (int)fsCrypt.Length;
                     int length = -1;
 
                     byte[] IV = new byte[16];
@@ -569,12 +568,12 @@ namespace Tordarix.DetectorTools.Resources
                             if (tag != 18338720583257188847ul)
                                 throw new Exception("File Corrupted: Tag");
 
-                            length = cs.Read(buff, 0, nBuffLen);
+                            length = cs.Read(buff, 0, (int)lSize);
 
                             if (length != lSize)
                                 throw new Exception("File Corrupted: Size");
 
-                            csHash.Write(buff, 0, nBuffLen);
+                            csHash.Write(buff, 0, length);
                             csHash.Flush();
                             csHash.Close();
 
@@ -587,7 +586,7 @@ namespace Tordarix.DetectorTools.Resources
                             if ((fileHash.Length != length) || (!CheckByteArrays(fileHash, finalHash)))
                                     throw new Exception("File Corrupted: Hash");
 
-                            return nBuffLen;
+                            return (int)lSize;
                         } // end using csHash
                     } // end using cs
                 } // end using FileStream
