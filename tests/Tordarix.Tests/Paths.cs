@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Xunit;
+
+// The tests share the drive root, the device stand-in's folder and the server's port.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tordarix.Tests
 {
