@@ -15,6 +15,7 @@ namespace DetectorTools
             this.InitializeComponent();
             this.model = new AboutWindowViewModel(this, controller);
             this.DataContext = this.model;
+            this.Loaded += (sender, e) => this.model.GetSupportedDevicesCommand.Execute(null);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e) => this.model.Close();

@@ -125,9 +125,10 @@ namespace DetectorTools
         {
             foreach (DeviceControllerResult result in results)
             {
-                if (result.Operation == ControllerOperation.GetSupportedDevices)
+                if (result.Operation == ControllerOperation.GetSupportedDevices && result.Succeeded)
                 {
-                    int num = result.Succeeded ? 1 : 0;
+                    this.SupportedDevices = result.Result as SupportedDeviceInfo[];
+                    this.win.dgSupportedDevices.ItemsSource = this.SupportedDevices;
                 }
             }
             this.ProgressVisibility = Visibility.Hidden;

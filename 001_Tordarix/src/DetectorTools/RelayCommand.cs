@@ -1,0 +1,35 @@
+using System;
+using System.Windows.Input;
+
+namespace DetectorTools
+{
+    /// <summary>
+    /// A command that runs a delegate; without a predicate it can always run.
+    /// </summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> execute;
+        private readonly Predicate<object> canExecute;
+
+        public RelayCommand(Action<object> execute)
+            : this(execute, null)
+        {
+        }
+
+        public RelayCommand(Action<object> execute, Predicate<object> canExecute)
+        {
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter) => this.canExecute == null || this.canExecute(parameter);
+
+        public void Execute(object parameter) => this.execute(parameter);
+    }
+}
