@@ -629,11 +629,11 @@ namespace Tordarix.BulkUSB
 			result.Operation = op.Operation;
 			result.Module = op.Module;
 
-			// With no device attached, the result is returned as initialised, with Succeeded still
-			// true and Result null.
+			// With no device attached, the result is returned failed, with Result null.
 			if (current == null)
 			{
 				Console.Error.WriteLine("No device connected");
+				result.Succeeded = false;
 				return result;
 			}
 
@@ -746,7 +746,7 @@ namespace Tordarix.BulkUSB
 
 					case ControllerOperation.GetPreferences:
 						Preference[] prefs;
-						result.Succeeded = current.LoadPreferences(out prefs);
+						result.Succeeded = current.LoadPreferences(out prefs, Database.Preferences);
 						result.Result = prefs;
 						break;
 
@@ -1038,8 +1038,8 @@ namespace Tordarix.BulkUSB
 		/// </summary>
 		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			// IsBusy is cleared before the handler runs. pending and results are cleared on every
-			// completion, cancelled or not.
+			// IsBusy is cleared before the handler runs. results is cleared on every completion,
+			// cancelled or not; pending only when ExecuteOperations asked for it (worker_DoWork).
 			IsBusy = false;
 
 			if (OnAllOperationsComplete != null)
@@ -1047,7 +1047,6 @@ namespace Tordarix.BulkUSB
 				OnAllOperationsComplete(results.ToArray());
 			}
 
-			pending.Clear();
 			results.Clear();
 		}
 
@@ -1067,13 +1066,13 @@ namespace Tordarix.BulkUSB
 					worker.ReportProgress(0, pending[i]);
 					DeviceControllerResult result = ExecuteOperation(pending[i]);
 
-					// The percentage is computed before the index advances. With 4 operations the
-					// completion reports carry 0, 25, 50 and 75, so 100 is never reported.
-					worker.ReportProgress(i * 100 / pending.Count, result);
+					// The percentage counts the operation just completed. With 4 operations the
+					// completion reports carry 25, 50, 75 and 100.
+					worker.ReportProgress((i + 1) * 100 / pending.Count, result);
 					results.Add(result);
 
 					// When cancelled, the rest of the queue is skipped, but RunWorkerCompleted
-					// still runs and clears the pending list.
+					// still runs.
 					if (worker.CancellationPending)
 					{
 						e.Cancel = true;
@@ -1089,6 +1088,10 @@ namespace Tordarix.BulkUSB
 					OnError(ex.Message);
 				}
 			}
+
+			// e.Argument is the clearOnComplete flag given to ExecuteOperations.
+			if ((bool)e.Argument)
+				pending.Clear();
 		}
 
 		/// <summary>
@@ -1138,9 +1141,10 @@ namespace Tordarix.BulkUSB
                     }
                     else
                     {
-                        // A device in test mode is sent to the bootloader and not kept; current
-                        // stays null.
+                        // A device in test mode is sent to the bootloader and its handle closed;
+                        // it is not kept, so current stays null.
                         API.testmode_enter_bootloader(devPtr);
+                        API.bulk_device_close(devPtr);
                         return;
 
                     }
