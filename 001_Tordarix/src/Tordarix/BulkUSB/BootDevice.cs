@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Data;
 using System.Windows;
 using System.Threading;
 using Tordarix.DetectorTools.Resources;
 using Tordarix.BulkUSB.Location;
+using Tordarix.BulkUSB.Data;
 
 namespace Tordarix.BulkUSB
 {
@@ -1537,9 +1539,32 @@ namespace Tordarix.BulkUSB
             return false;
         }
 
-        public bool GetSupportedDevices(out SupportedDeviceInfo[] supDevices)
+        /// <summary>
+        /// Reads the devices the DTInterim web service lists as supported.
+        /// </summary>
+        /// <param name="service">Web service connection to read from.</param>
+        /// <param name="supDevices">Resulting supported devices; null when the service returns an error.</param>
+        public bool GetSupportedDevices(Tordarix.DT_EWS.DTInterim service, out SupportedDeviceInfo[] supDevices)
         {
+            string strResponse = string.Empty;
+            List<SupportedDeviceInfo> devices = new List<SupportedDeviceInfo>();
             supDevices = null;
+
+            if (!string.IsNullOrEmpty(service.GetSupportedDevices(ref strResponse)))
+                return false;
+
+            if (!string.IsNullOrEmpty(strResponse))
+            {
+                DataSet dSet = new DataSet();
+                dSet.ReadXml(new StringReader(strResponse));
+                if (dSet.Tables.Count > 0)
+                {
+                    foreach (DataRow row in dSet.Tables[0].Rows)
+                        devices.Add(DataMaster.PopulateSupportedDeviceObject(row));
+                }
+            }
+
+            supDevices = devices.ToArray();
             return true;
         }
 

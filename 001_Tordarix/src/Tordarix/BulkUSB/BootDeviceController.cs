@@ -997,10 +997,9 @@ namespace Tordarix.BulkUSB
 
 					case ControllerOperation.GetSupportedDevices:
 						SupportedDeviceInfo[] devices;
-						// Result holds the call's return value; the out array is discarded and
-						// Succeeded is always set to true.
-						result.Result = current.GetSupportedDevices(out devices);
-						result.Succeeded = true;
+						// Result holds the devices the web service lists.
+						result.Succeeded = current.GetSupportedDevices(GetEWSConnection, out devices);
+						result.Result = devices;
 						break;
 
 					default:

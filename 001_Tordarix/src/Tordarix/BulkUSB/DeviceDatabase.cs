@@ -27,7 +27,7 @@ namespace Tordarix.BulkUSB
 
         public static DeviceDatabase Open()
         {
-            DeviceDatabase db = null;
+            DeviceDatabase db = new DeviceDatabase();
             string data = string.Empty;
 
             try
