@@ -23,7 +23,7 @@ namespace Tordarix.Examples.DeviceInfo
 
             // The region and bucket are asked only when the database is neither in the working
             // folder nor cached.
-            BootDeviceController controller = new BootDeviceController(database, "us-east-1", "tordarix-devices");
+            BootDeviceController controller = new BootDeviceController(database, "us-east-1", "tordarix-updates");
             if (controller.Database == null)
                 return Fail("Cannot open the device database " + database);
 
