@@ -19,15 +19,35 @@
  *     expansions    ids of the attached expansion modules, hex, one a line
  *     ramcode       kind of the ramcode running (flash, gps, poll ...); none without it
  *     flash.bin     internal flash: bootloader below 0x4000, flash1 to 0x40000, flash2 to 0x80000
- *     eeprom.bin, xflash.bin, dspflash.bin, gps.bin (GPS receiver flash), pflash.bin (database)
+ *     eeprom.bin, xflash.bin, dspflash.bin, gps.bin (GPS receiver flash, its version text at
+ *                   0x3FF00), pflash.bin (database)
+ * The modules on the UART, answered by the ramcode running (see uart_write):
+ *     pskeys        Bluetooth PS keys, one a line as in a PSR file: "&0001 = 0012 3456 0078 0056"
+ *     pskeys.factory  the keys as the last factory set left them
+ *     bluetooth.bin the Bluetooth module's firmware, as the last DFU download gave it
+ *     ble.bin       BLE module flash (128 KiB): build at 0x80, hardware revision at 0x84, config
+ *                   table version at 0x88 and 0x8C, config keys from 0xC000
+ * Test mode (the unit in its main firmware; each call fails in the bootloader):
+ *     audio         the last sound: "tone <n>" or "voice <n>"
+ *     display.bin   the display's pixels, 128 x 64, 16 bits each; brightness: its brightness
+ *     led, main_testmode   the smartcord LED is on, main test mode is on
+ *     location      the position set by the host, overriding GPS: "<lat> <lon> <heading> <speed>"
+ *     regions.bin   tracked signal regions, 28 bytes each (at most 10)
+ *     markers.bin   record cache, 52 bytes each (at most 16)
+ *     trace_ids     trace ids enabled, hex, one a line; trace.bin  V1 trace packets not yet read
+ *     spi_<part>.bin  the last bytes written to an SPI part (adf4159, lmx2430_1, lmx2430_2,
+ *                   dac084s085, data, sweep); spi_adc.bin  the samples an ADC read returns
+ * Preferences in test mode are the EEPROM values of the bootloader's preference table.
  * A memory file is created erased (0xFF) when first used; every read returns what was written.
  * Removing the folder removes the device (no detach is reported).
  */
 #include <pthread.h>
+#include <stdarg.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include <time.h>
 #include <unistd.h>
 
 #if defined(__i386__)
@@ -46,6 +66,10 @@ typedef int BOOL; /* the library marshals bool as a 4-byte BOOL */
 #define PREF_TABLE 0x5000u   /* in internal flash, pointed to by EEPROM 0x18 */
 #define ERROR_TABLE 0x5100u  /* pointed to by EEPROM 0x20 */
 #define POINTERS 16384       /* pointers of a location block */
+#define GPS_VERSION 0x3FF00u /* in GPS flash: the receiver firmware's version text */
+#define DISPLAY_W 128
+#define DISPLAY_H 64
+#define PS_MAX 64            /* words a Bluetooth PS key holds at most */
 
 /* BulkDeviceInfo */
 struct info {
@@ -59,10 +83,11 @@ typedef void(STDCALL *progress_cb)(void *dev, int op, int progress, int total);
 /* UpdateOperation codes */
 enum { CONNECTING, INITIALIZING, ERASING, READING, VERIFYING, WRITING, NO_PROGRESS = -1 };
 
-enum { FLASH, EEPROM, XFLASH, DSPFLASH, GPS, PFLASH };
+enum { FLASH, EEPROM, XFLASH, DSPFLASH, GPS, PFLASH, BLE, DISPLAY };
 static const struct { const char *file; unsigned size; } mems[] = {
 	{ "flash.bin", 0x80000 }, { "eeprom.bin", 0x800 }, { "xflash.bin", 0x80000 },
 	{ "dspflash.bin", 0x40000 }, { "gps.bin", 0x40000 }, { "pflash.bin", 0x180000 },
+	{ "ble.bin", 0x20000 }, { "display.bin", DISPLAY_W * DISPLAY_H * 2 },
 };
 
 /* Parts of database flash. A user block is 16384 8-byte pointers then 16384 16-byte records, a
@@ -83,9 +108,14 @@ struct dev {
 	char dir[256];
 	int testmode, closed, acks;
 	progress_cb progress;
-	unsigned char reply[4096]; /* what the UART peer sends back, read by uart_read */
-	int reply_len, reply_pos;
+	unsigned char reply[8192]; /* what the UART peer sends back, packet after packet */
+	int reply_len, sizes[64], packets; /* one uart_read returns at most one packet */
+	int bt_seq, bt_ack, bt_state;      /* Bluetooth: next sequence out and in, DFU state */
+	unsigned ble_addr, ble_left;       /* BLE bootloader: where a download goes, bytes to come */
+	int ble_status;                    /* and the status of its last command */
 };
+
+static pthread_mutex_t uart = PTHREAD_MUTEX_INITIALIZER;
 
 struct notify {
 	char dir[256];
@@ -140,6 +170,28 @@ static char *get(const char *dir, const char *name, char *buf, int size)
 	return buf;
 }
 
+/* Reads up to max bytes of the file name into buf; their count (0 without the file). */
+static int slurp(const char *dir, const char *name, void *buf, int max)
+{
+	char p[512];
+	FILE *f = fopen(file_in(p, dir, name), "rb");
+	int n = f ? (int)fread(buf, 1, max, f) : 0;
+
+	if (f)
+		fclose(f);
+	return n;
+}
+
+/* Writes (mode "wb") or appends ("ab") len bytes to the file name. */
+static BOOL spill(const char *dir, const char *name, const void *buf, int len, const char *mode)
+{
+	char p[512];
+	FILE *f = fopen(file_in(p, dir, name), mode);
+	BOOL done = f && fwrite(buf, 1, len, f) == (size_t)len;
+
+	return f && fclose(f) == 0 && done;
+}
+
 enum { READ, WRITE, ERASE };
 
 /* Reads, writes or erases len bytes at off of memory m. */
@@ -165,11 +217,13 @@ static BOOL mem_io(const char *dir, int m, unsigned off, void *buf, int len, int
 }
 
 /* A fresh device: plugged in, in its bootloader, 12 V and one expansion display attached, a
- * version for each module, EEPROM layout 2 with four preferences and three stored errors. */
+ * version for each module (the GPS receiver's and the BLE module's too), EEPROM layout 2 with
+ * four preferences and three stored errors, the Bluetooth module's PS keys. */
 static void fresh(const char *dir)
 {
 	static const unsigned boot[4] = { 1, 4, 0, 0 }, app[4] = { 2, 1, 3, 37 };
 	static const unsigned audio[4] = { 1, 0, 0, 5 }, dsp[4] = { 1, 2, 0, 0 };
+	static const unsigned ble[4] = { 12, 3, 1, 2 }; /* build, hardware revision, config table 1.2 */
 	/* id, EEPROM address, function id, default, mask (maximum, minimum, step), option type */
 	static const unsigned prefs[4][6] = {
 		{ 0x13, 0x14000040, 1, 5, 0x0A000100, 1 }, { 0x14, 0x14000044, 2, 3, 0x05010100, 1 },
@@ -196,6 +250,12 @@ static void fresh(const char *dir)
 	mem_io(dir, EEPROM, 0, (void *)eeprom, sizeof eeprom, WRITE);
 	mem_io(dir, XFLASH, 0, (void *)audio, sizeof audio, WRITE);
 	mem_io(dir, DSPFLASH, 0, (void *)dsp, sizeof dsp, WRITE);
+	mem_io(dir, GPS, GPS_VERSION, "TDX_V26-2.5-STD", 16, WRITE);
+	mem_io(dir, BLE, 0x80, (void *)ble, sizeof ble, WRITE);
+	put(dir, "pskeys", "&0001 = 0012 3456 0078 0056\n"              /* address 0056:78:123456 */
+	    "&028b = 0003 0001\n"                                          /* version 3.1 */
+	    "&028c = 0054 0044 0058 0030 0031 0032 0033 0034 0000\n"        /* serial TDX01234 */
+	    "&0108 = 6f54 6472 7261 7869 5420 0031\n");                     /* name Tordarix T1 */
 	put(dir, "serial", "TDX0001234");
 }
 
@@ -421,6 +481,9 @@ BOOL boot_load_ramcode(struct dev *d, unsigned address, const char *code, int le
 		if (length == 8 + (int)strlen(kinds[k]) && !memcmp(code, "ramcode:", 8)
 		    && !memcmp(code + 8, kinds[k], length - 8)) {
 			put(d->dir, "ramcode", kinds[k]);
+			pthread_mutex_lock(&uart);
+			d->reply_len = d->packets = 0; /* the UART now leads to this ramcode's peer */
+			pthread_mutex_unlock(&uart);
 			return 1;
 		}
 	return 0;
@@ -787,34 +850,335 @@ BOOL pflash_write(struct dev *d, unsigned offset, const void *data, int length, 
 
 /* ---- UART ---- */
 
-/* Queues bytes for uart_read. */
+/* Queues one packet for uart_read. */
 static void send(struct dev *d, const void *bytes, int length)
 {
-	if (d->reply_pos == d->reply_len)
-		d->reply_len = d->reply_pos = 0;
-	if (length <= (int)sizeof d->reply - d->reply_len) {
+	if (d->packets < 64 && length <= (int)sizeof d->reply - d->reply_len) {
 		memcpy(d->reply + d->reply_len, bytes, length);
 		d->reply_len += length;
+		d->sizes[d->packets++] = length;
 	}
+}
+
+static unsigned u16(const unsigned char *p) { return p[0] | p[1] << 8; }
+static unsigned be32(const unsigned char *p) { return (unsigned)p[0] << 24 | p[1] << 16 | p[2] << 8 | p[3]; }
+
+static void put16(unsigned char *p, unsigned v)
+{
+	p[0] = v;
+	p[1] = v >> 8;
 }
 
 /* The expansion poll ramcode answers 01 with 0x5A5A5A5A when 12 V is present, then the ids of
  * the expansion modules that 12 V powers (little-endian u32s, at most 64 bytes). */
 static void poll_packet(struct dev *d, const unsigned char *data, int length)
 {
-	unsigned value = 0x5A5A5A5A;
+	unsigned values[16] = { 0x5A5A5A5A };
 	int n = 1;
 	char p[512];
 	FILE *f;
 
 	if (length != 1 || data[0] != 0x01 || !has(d->dir, "12v"))
 		return;
-	send(d, &value, 4);
 	if ((f = fopen(file_in(p, d->dir, "expansions"), "r"))) {
-		while (n++ < 16 && fscanf(f, "%x", &value) == 1)
-			send(d, &value, 4);
+		while (n < 16 && fscanf(f, "%x", &values[n]) == 1)
+			n++;
 		fclose(f);
 	}
+	send(d, values, n * 4);
+}
+
+/* The GPS receiver answers $PESCVER with the version text its firmware keeps in GPS flash; an
+ * erased receiver answers nothing. */
+static void gps_sentence(struct dev *d, const unsigned char *data, int length)
+{
+	char version[64], text[128];
+	int sum = 0, n, i;
+
+	if (length < 9 || memcmp(data, "$PESCVER,", 9) || !mem_io(d->dir, GPS, GPS_VERSION, version, sizeof version, READ)
+	    || (unsigned char)version[0] == 0xFF)
+		return;
+	version[sizeof version - 1] = 0;
+	n = snprintf(text, sizeof text, "$PESC,SWV,%s", version);
+	for (i = 1; i < n; i++)
+		sum ^= text[i];
+	n += snprintf(text + n, sizeof text - n, "*%02X\r\n", sum);
+	send(d, text, n);
+}
+
+/* The words of PS key key in the file name (at most PS_MAX); -1 when the key is not set. */
+static int ps_get(const char *dir, const char *name, unsigned key, unsigned short *words)
+{
+	char p[512], line[1024];
+	FILE *f = fopen(file_in(p, dir, name), "r");
+	unsigned k;
+	int n = -1, at = 0, step;
+
+	while (f && n < 0 && fgets(line, sizeof line, f) && !(at = 0))
+		if (sscanf(line, "&%x =%n", &k, &at) == 1 && at && k == key)
+			for (n = 0; n < PS_MAX && sscanf(line + at, "%hx%n", &words[n], &step) == 1; n++)
+				at += step;
+	if (f)
+		fclose(f);
+	return n;
+}
+
+/* Sets PS key key to n words in the file name, or clears it when n < 0. */
+static BOOL ps_put(const char *dir, const char *name, unsigned key, const unsigned char *words, int n)
+{
+	char p[512], q[512], line[1024];
+	FILE *in = fopen(file_in(p, dir, name), "r"), *out = fopen(file_in(q, dir, "pskeys.new"), "w");
+	unsigned k;
+	int i;
+
+	while (in && out && fgets(line, sizeof line, in))
+		if (sscanf(line, "&%x", &k) != 1 || k != key)
+			fputs(line, out);
+	if (in)
+		fclose(in);
+	if (!out)
+		return 0;
+	if (n >= 0) {
+		fprintf(out, "&%04x =", key);
+		for (i = 0; i < n; i++)
+			fprintf(out, " %04x", u16(words + 2 * i));
+		fputc('\n', out);
+	}
+	return fclose(out) == 0 && rename(q, p) == 0;
+}
+
+/* The BCSP CRC of n bytes: CRC-CCITT by nibbles from 0xFFFF, bit-reversed (sent high byte first). */
+static unsigned bcsp_crc(const unsigned char *p, int n)
+{
+	static const unsigned short table[16] = {
+		0x0000, 0x1081, 0x2102, 0x3183, 0x4204, 0x5285, 0x6306, 0x7387,
+		0x8408, 0x9489, 0xa50a, 0xb58b, 0xc60c, 0xd68d, 0xe70e, 0xf78f,
+	};
+	unsigned crc = 0xFFFF, rev = 0;
+	int i;
+
+	for (i = 0; i < n; i++) {
+		crc = (crc >> 4) ^ table[(crc ^ p[i]) & 15];
+		crc = (crc >> 4) ^ table[(crc ^ (p[i] >> 4)) & 15];
+	}
+	for (i = 0; i < 16; i++, crc >>= 1)
+		rev = rev << 1 | (crc & 1);
+	return rev;
+}
+
+/* Queues a BCSP packet from the module; reliable ones carry the next sequence number and
+ * acknowledge the host's last packet. */
+static void bcsp_send(struct dev *d, int channel, int reliable, const unsigned char *payload, int n)
+{
+	unsigned char p[4096 + 6];
+	unsigned crc;
+
+	p[0] = 0x40 | (reliable ? 0x80 | (d->bt_ack & 7) << 3 | (d->bt_seq++ & 7) : 0);
+	p[1] = (n & 15) << 4 | channel;
+	p[2] = n >> 4;
+	p[3] = ~(p[0] + p[1] + p[2]);
+	memcpy(p + 4, payload, n);
+	crc = bcsp_crc(p, n + 4);
+	p[n + 4] = crc >> 8;
+	p[n + 5] = crc;
+	send(d, p, n + 6);
+}
+
+/* A BCCMD request (type 0 get, 2 set) on the PS keys; the reply echoes it as type 1 with a status:
+ * 0 ok, 1 no such varid, 2 too big, 3 no value. */
+static void bccmd(struct dev *d, const unsigned char *req, int n)
+{
+	unsigned char r[4096], copy[0x10000];
+	unsigned short words[PS_MAX];
+	unsigned words_in, key, len;
+	int status = 0, have, i;
+
+	if (n < 18 || (int)u16(req + 2) * 2 > n || (u16(req) != 0 && u16(req) != 2))
+		return;
+	words_in = u16(req + 2);
+	key = u16(req + 10);
+	len = u16(req + 12);
+	memcpy(r, req, words_in * 2);
+	switch (u16(req + 6)) {
+	case 0x3006: /* PS size */
+		if ((have = ps_get(d->dir, "pskeys", key, words)) < 0)
+			status = 3;
+		else
+			put16(r + 12, have);
+		break;
+	case 0x7003: /* PS get or set: key, length in words, store, data */
+		if (16 + 2 * len > words_in * 2)
+			status = 2;
+		else if (u16(req) == 2)
+			status = len > PS_MAX ? 2 : !ps_put(d->dir, "pskeys", key, req + 16, len) ? 8 : 0;
+		else if ((have = ps_get(d->dir, "pskeys", key, words)) < 0)
+			status = 3;
+		else
+			for (i = 0; i < (int)len; i++)
+				put16(r + 16 + 2 * i, i < have ? words[i] : 0);
+		break;
+	case 0x500C: /* PS clear */
+		ps_put(d->dir, "pskeys", key, NULL, -1);
+		break;
+	case 0x000C: /* factory set: the keys as they are become the factory's */
+		have = slurp(d->dir, "pskeys", copy, sizeof copy);
+		status = spill(d->dir, "pskeys.factory", copy, have, "wb") ? 0 : 8;
+		break;
+	case 0x4002: /* warm reset: no reply */
+		return;
+	default:
+		status = 1;
+	}
+	put16(r, 1);
+	put16(r + 8, status);
+	bcsp_send(d, 2, 1, r, words_in * 2);
+}
+
+/* DFU states the module passes through. */
+enum { APP_IDLE = 0, APP_DETACH = 1, DFU_IDLE = 2, DFU_DNLOAD_IDLE = 5 };
+
+/* A DFU request (8-byte setup packet and data); the reply is [status: 0 ack, 2 stall][length][data].
+ * Detach then reset takes the module into DFU mode, a reset there back to its firmware; each
+ * download block is appended to bluetooth.bin, block 0 starting it anew. */
+static void dfu(struct dev *d, const unsigned char *req, int n)
+{
+	unsigned char r[16] = { 0 };
+	int dfu_mode = d->bt_state >= DFU_IDLE, len = 0, size = n >= 8 ? u16(req + 6) : 0;
+
+	switch (n >= 8 ? req[0] << 8 | req[1] : 0) {
+	case 0xC108: /* GETDEVICE: class, subclass, protocol, vendor, product, release */
+		put16(r + 4, dfu_mode ? 0xFE : 0xE0);
+		put16(r + 6, 0x01);
+		put16(r + 8, dfu_mode ? 0x00 : 0x01);
+		put16(r + 10, VENDOR_ID);
+		put16(r + 12, 0x0101);
+		put16(r + 14, 0x0100);
+		len = 12;
+		break;
+	case 0xC109: /* GETFUNCT: attributes (download), detach timeout, transfer size */
+		put16(r + 4, 0x0001);
+		put16(r + 6, 1000);
+		put16(r + 8, 1023);
+		len = 6;
+		break;
+	case 0x2100: /* DETACH */
+		if (d->bt_state == APP_IDLE)
+			d->bt_state = APP_DETACH;
+		break;
+	case 0x4107: /* RESET: no reply */
+		d->bt_state = d->bt_state == APP_DETACH ? DFU_IDLE : APP_IDLE;
+		return;
+	case 0xA105: /* GETSTATE */
+		r[4] = d->bt_state;
+		len = 1;
+		break;
+	case 0xA103: /* GETSTATUS: status, poll timeout (24 bits), state, string index */
+		r[8] = d->bt_state;
+		len = 6;
+		break;
+	case 0x2104: /* CLRSTATUS */
+		break;
+	case 0x2101: /* DNLOAD */
+		if (dfu_mode && size == n - 8 && spill(d->dir, "bluetooth.bin", req + 8, size, u16(req + 2) ? "ab" : "wb"))
+			d->bt_state = size ? DFU_DNLOAD_IDLE : DFU_IDLE;
+		else
+			r[0] = 2;
+		break;
+	default:
+		r[0] = 2;
+	}
+	r[2] = len;
+	bcsp_send(d, 12, 1, r, 4 + len);
+}
+
+/* One BCSP packet from the host, with its CRC: link setup on channel 1 (answered each time it is
+ * asked; a sync starts a new link), BCCMD on channel 2, DFU on channel 12. */
+static void bcsp_packet(struct dev *d, const unsigned char *p, int n)
+{
+	static const unsigned char sync[] = { 0xDA, 0xDC, 0xED, 0xED }, sync_resp[] = { 0xAC, 0xAF, 0xEF, 0xEE };
+	static const unsigned char conf[] = { 0xAD, 0xEF, 0xAC, 0xED }, conf_resp[] = { 0xDE, 0xAD, 0xD0, 0xD0 };
+	int len = n >= 6 ? (p[1] >> 4 | p[2] << 4) : -1, channel = n >= 6 ? p[1] & 15 : -1;
+
+	if (n != len + 6 || !(p[0] & 0x40) || (unsigned char)~(p[0] + p[1] + p[2]) != p[3]
+	    || bcsp_crc(p, n - 2) != (unsigned)(p[n - 2] << 8 | p[n - 1]))
+		return;
+	if (p[0] & 0x80)
+		d->bt_ack = (p[0] + 1) & 7;
+	if (channel == 1 && len == 4 && !memcmp(p + 4, sync, 4)) {
+		d->bt_seq = d->bt_ack = 0;
+		bcsp_send(d, 1, 0, sync_resp, 4);
+	} else if (channel == 1 && len == 4 && !memcmp(p + 4, conf, 4))
+		bcsp_send(d, 1, 0, conf_resp, 4);
+	else if (channel == 2)
+		bccmd(d, p + 4, len);
+	else if (channel == 12)
+		dfu(d, p + 4, len);
+}
+
+/* One packet to the BLE bootloader, [3 + n][(command + data) & 0xFF][command][data], addresses and
+ * sizes big-endian. Only GET_STATUS (the last command's status: 0x40 ok, 0x41 unknown command,
+ * 0x42 invalid, 0x43 bad address, 0x44 flash fail) and MEMORY_READ (the bytes) are answered.
+ * Programming flash clears bits only: a byte that needs a set bit needs its sector erased first. */
+static void ble_packet(struct dev *d, const unsigned char *p, int n)
+{
+	unsigned char sum = 0, buf[256];
+	unsigned addr = n >= 7 ? be32(p + 3) : 0, size = n >= 11 ? be32(p + 7) : 0;
+	int i, status = 0x40;
+
+	if (n < 3) /* the host's ACK (CC) after each answer, or its sync bytes */
+		return;
+	for (i = 2; i < n; i++)
+		sum += p[i];
+	if (p[0] != n || p[1] != sum)
+		status = 0x42;
+	else
+		switch (p[2]) {
+		case 0x20: /* PING */
+			break;
+		case 0x21: /* DOWNLOAD: address, size */
+			if (n != 11 || addr > mems[BLE].size || size > mems[BLE].size - addr)
+				status = 0x43;
+			d->ble_addr = addr;
+			d->ble_left = status == 0x40 ? size : 0;
+			break;
+		case 0x23: /* GET_STATUS */
+			buf[0] = d->ble_status;
+			send(d, buf, 1);
+			return;
+		case 0x24: /* SEND_DATA */
+			size = n - 3;
+			if (size > d->ble_left)
+				status = 0x42;
+			else if (!mem_io(d->dir, BLE, d->ble_addr, buf, size, READ))
+				status = 0x44;
+			for (i = 0; status == 0x40 && i < (int)size; i++)
+				if ((buf[i] & p[3 + i]) != p[3 + i])
+					status = 0x44;
+			if (status == 0x40 && !mem_io(d->dir, BLE, d->ble_addr, (void *)(p + 3), size, WRITE))
+				status = 0x44;
+			if (status == 0x40) {
+				d->ble_addr += size;
+				d->ble_left -= size;
+			}
+			break;
+		case 0x26: /* SECTOR_ERASE: the 4 KiB sector holding the address */
+			if (n != 7 || !mem_io(d->dir, BLE, addr & ~0xFFFu, NULL, 0x1000, ERASE))
+				status = 0x43;
+			break;
+		case 0x2A: /* MEMORY_READ: address, 0, count */
+			size = n == 9 ? p[7] << 8 | p[8] : 0;
+			if (n != 9 || size > sizeof buf || !mem_io(d->dir, BLE, addr, buf, size, READ))
+				status = 0x43;
+			else
+				send(d, buf, size);
+			break;
+		case 0x2C: /* BANK_ERASE */
+			mem_io(d->dir, BLE, 0, NULL, mems[BLE].size, ERASE);
+			break;
+		default:
+			status = 0x41;
+		}
+	d->ble_status = status;
 }
 
 /* One write carries one packet, for the peer that the running ramcode connects. */
@@ -822,29 +1186,267 @@ BOOL uart_write(struct dev *d, const unsigned char *data, int offset, int length
 {
 	if (!boot_ok(d))
 		return 0;
+	pthread_mutex_lock(&uart);
 	switch (running(d)) {
+	case RC_BLUETOOTH:
+		bcsp_packet(d, data + offset, length);
+		break;
+	case RC_BLUETOOTH_LE:
+		ble_packet(d, data + offset, length);
+		break;
+	case RC_GPS:
+		gps_sentence(d, data + offset, length);
+		break;
 	case RC_POLL:
 		poll_packet(d, data + offset, length);
 		break;
 	}
+	pthread_mutex_unlock(&uart);
 	return 1;
 }
 
-/* The bytes the peer sent, up to length; 0 once timeout ms passed without any. */
+/* The next packet the peer sent, up to length bytes; 0 once timeout ms passed without any. */
 int uart_read(struct dev *d, unsigned char *buf, int offset, int length, int timeout)
 {
-	int n;
+	int n = 0;
 
 	if (!boot_ok(d))
 		return -1;
-	if (d->reply_pos == d->reply_len) {
-		usleep(timeout * 1000);
-		return 0;
+	pthread_mutex_lock(&uart);
+	if (d->packets) {
+		n = d->sizes[0] < length ? d->sizes[0] : length;
+		memcpy(buf + offset, d->reply, n);
+		memmove(d->reply, d->reply + n, d->reply_len -= n);
+		if (!(d->sizes[0] -= n))
+			memmove(d->sizes, d->sizes + 1, --d->packets * sizeof *d->sizes);
 	}
-	n = d->reply_len - d->reply_pos < length ? d->reply_len - d->reply_pos : length;
-	memcpy(buf + offset, d->reply + d->reply_pos, n);
-	d->reply_pos += n;
+	pthread_mutex_unlock(&uart);
+	if (!n)
+		usleep(timeout * 1000);
 	return n;
 }
 
 BOOL uart_set_baudrate(struct dev *d, unsigned baudrate) { return boot_ok(d); }
+
+/* ---- Test mode ---- */
+
+/* Keeps a line of text in the file name, on a unit in test mode. */
+static BOOL note(struct dev *d, const char *name, const char *format, ...)
+{
+	char text[128];
+	va_list args;
+
+	if (!test_ok(d))
+		return 0;
+	va_start(args, format);
+	vsnprintf(text, sizeof text, format, args);
+	va_end(args);
+	put(d->dir, name, text);
+	return 1;
+}
+
+/* The flag file name is there while on. */
+static BOOL flag(struct dev *d, const char *name, BOOL on)
+{
+	if (!test_ok(d))
+		return 0;
+	put(d->dir, name, on ? "" : NULL);
+	return 1;
+}
+
+BOOL testmode_audio_play_tone(struct dev *d, unsigned short tone) { return note(d, "audio", "tone %u\n", tone); }
+BOOL testmode_audio_play_voice(struct dev *d, unsigned short voice) { return note(d, "audio", "voice %u\n", voice); }
+BOOL testmode_display_set_brightness(struct dev *d, unsigned char level) { return note(d, "brightness", "%u\n", level); }
+BOOL testmode_set_smartcord_led(struct dev *d, BOOL on) { return flag(d, "led", on); }
+BOOL testmode_set_main_testmode(struct dev *d, BOOL on) { return flag(d, "main_testmode", on); }
+
+/* Fills a rectangle of the display with one 16-bit colour; one outside the display fails. */
+BOOL testmode_display_fill_rect(struct dev *d, unsigned short x, unsigned short y, unsigned short width,
+				unsigned short height, unsigned short color)
+{
+	unsigned short line[DISPLAY_W];
+	int i;
+
+	if (!test_ok(d) || x + width > DISPLAY_W || y + height > DISPLAY_H)
+		return 0;
+	for (i = 0; i < width; i++)
+		line[i] = color;
+	for (i = 0; i < height; i++)
+		if (!mem_io(d->dir, DISPLAY, ((y + i) * DISPLAY_W + x) * 2, line, width * 2, WRITE))
+			return 0;
+	return 1;
+}
+
+/* The EEPROM offset of preference id, from the preference table the bootloader reads (count at
+ * EEPROM 0x14, flash pointer at 0x18, 24-byte entries of id, address, ...). */
+static BOOL pref_offset(struct dev *d, unsigned id, unsigned *offset)
+{
+	unsigned count, table, entry[6], i;
+
+	if (!test_ok(d) || !mem_io(d->dir, EEPROM, 0x14, &count, 4, READ) || !mem_io(d->dir, EEPROM, 0x18, &table, 4, READ))
+		return 0;
+	for (i = 0; i < count && i < 64 && mem_io(d->dir, FLASH, table + i * 24, entry, sizeof entry, READ); i++)
+		if (entry[0] == id) {
+			*offset = entry[1] - 0x14000000;
+			return 1;
+		}
+	return 0;
+}
+
+BOOL testmode_set_preference(struct dev *d, unsigned char pref, unsigned value)
+{
+	unsigned offset;
+	return pref_offset(d, pref, &offset) && mem_io(d->dir, EEPROM, offset, &value, 4, WRITE);
+}
+
+BOOL testmode_get_preference(struct dev *d, unsigned char pref, unsigned *value)
+{
+	unsigned offset;
+	return pref_offset(d, pref, &offset) && mem_io(d->dir, EEPROM, offset, value, 4, READ);
+}
+
+/* The position the host sets overrides the GPS receiver's until it is cleared; without one the
+ * unit has no position. */
+BOOL testmode_set_location(struct dev *d, double latitude, double longitude, unsigned short heading, unsigned short speed)
+{
+	return note(d, "location", "%.7f %.7f %u %u\n", latitude, longitude, heading, speed);
+}
+
+BOOL testmode_get_location(struct dev *d, double *latitude, double *longitude, unsigned short *heading, unsigned short *speed)
+{
+	char text[128];
+	return test_ok(d) && sscanf(get(d->dir, "location", text, sizeof text), "%lf %lf %hu %hu", latitude, longitude, heading, speed) == 4;
+}
+
+BOOL testmode_get_location_override(struct dev *d, unsigned char *status)
+{
+	if (!test_ok(d))
+		return 0;
+	*status = has(d->dir, "location");
+	return 1;
+}
+
+BOOL testmode_clear_location_override(struct dev *d) { return flag(d, "location", 0); }
+
+/* Copies the records the unit keeps in the file name (size bytes each, at most count) to buf;
+ * their number, -1 outside test mode. */
+static int records(struct dev *d, const char *name, int size, int count, void *buf, int len)
+{
+	return test_ok(d) ? slurp(d->dir, name, buf, len < size * count ? len : size * count) / size : -1;
+}
+
+int testmode_get_signal_tracking_regions(struct dev *d, void *buf, int len) { return records(d, "regions.bin", 28, 10, buf, len); }
+int testmode_get_marker_cache(struct dev *d, void *buf, int len) { return records(d, "markers.bin", 52, 16, buf, len); }
+
+/* ---- Trace ---- */
+
+/* The id is enabled in trace_ids. */
+static int trace_on(struct dev *d, unsigned id)
+{
+	char p[512];
+	FILE *f = fopen(file_in(p, d->dir, "trace_ids"), "r");
+	unsigned k;
+	int on = 0;
+
+	while (f && !on && fscanf(f, "%x", &k) == 1)
+		on = k == id;
+	if (f)
+		fclose(f);
+	return on;
+}
+
+BOOL testmode_trace_enable(struct dev *d, unsigned short id)
+{
+	char line[16];
+	int n = snprintf(line, sizeof line, "%x\n", id);
+	return test_ok(d) && (trace_on(d, id) || spill(d->dir, "trace_ids", line, n, "ab"));
+}
+
+BOOL testmode_trace_disable(struct dev *d, unsigned short id)
+{
+	char p[512];
+	unsigned ids[256], k;
+	int n = 0, i;
+	FILE *f;
+
+	if (!test_ok(d))
+		return 0;
+	if ((f = fopen(file_in(p, d->dir, "trace_ids"), "r"))) {
+		while (n < 256 && fscanf(f, "%x", &k) == 1)
+			if (k != id)
+				ids[n++] = k;
+		fclose(f);
+	}
+	if (!(f = fopen(p, "w")))
+		return 0;
+	for (i = 0; i < n; i++)
+		fprintf(f, "%x\n", ids[i]);
+	return fclose(f) == 0;
+}
+
+/* Data injected for an enabled id is appended to trace.bin as a V1 packet: EF BE, length, id,
+ * message 0, ticks of 5 ms since the unit started its firmware, power-up count 0, reserved 0.
+ * Data for an id not enabled is dropped. */
+BOOL testmode_trace_inject(struct dev *d, unsigned short id, const unsigned char *data, int len)
+{
+	unsigned char h[16] = { 0xEF, 0xBE };
+	struct stat st;
+	struct timespec now;
+	char p[512];
+	unsigned ticks;
+
+	if (!test_ok(d) || len < 0 || len > 0xFFFF - 16 || stat(file_in(p, d->dir, "testmode"), &st))
+		return 0;
+	if (!trace_on(d, id))
+		return 1;
+	clock_gettime(CLOCK_REALTIME, &now);
+	ticks = ((now.tv_sec - st.st_mtim.tv_sec) * 1000 + (now.tv_nsec - st.st_mtim.tv_nsec) / 1000000) / 5;
+	put16(h + 2, 16 + len);
+	put16(h + 4, id);
+	put16(h + 8, ticks);
+	put16(h + 10, ticks >> 16);
+	return spill(d->dir, "trace.bin", h, 16, "ab") && spill(d->dir, "trace.bin", data, len, "ab");
+}
+
+/* Takes up to len bytes from the front of trace.bin (its first MiB); their count, -1 outside
+ * test mode. */
+int testmode_trace_read(struct dev *d, unsigned char *buf, int len)
+{
+	unsigned char *all = malloc(0x100000);
+	int n = all && test_ok(d) ? slurp(d->dir, "trace.bin", all, 0x100000) : -1;
+	int got = n < len ? n : len;
+
+	if (got >= 0) {
+		memcpy(buf, all, got);
+		if (!spill(d->dir, "trace.bin", all + got, n - got, "wb"))
+			got = -1;
+	}
+	free(all);
+	return got;
+}
+
+BOOL testmode_trace_flush(struct dev *d) { return flag(d, "trace.bin", 0); }
+
+/* ---- SPI ---- */
+
+/* What an SPI write gave is kept in spi_<part>.bin; the count of bytes sent, -1 outside test mode. */
+static int spi_keep(struct dev *d, const char *part, const void *buf, int len)
+{
+	char name[64];
+
+	snprintf(name, sizeof name, "spi_%s.bin", part);
+	return test_ok(d) && spill(d->dir, name, buf, len, "wb") ? len : -1;
+}
+
+int spi_write_adf4159_reg(struct dev *d, const void *buf, int len) { return spi_keep(d, "adf4159", buf, len); }
+int spi_write_lmx2430_1_reg(struct dev *d, const void *buf, int len) { return spi_keep(d, "lmx2430_1", buf, len); }
+int spi_write_lmx2430_2_reg(struct dev *d, const void *buf, int len) { return spi_keep(d, "lmx2430_2", buf, len); }
+int spi_write_dac084s085_reg(struct dev *d, const void *buf, int len) { return spi_keep(d, "dac084s085", buf, len); }
+int spi_data_write(struct dev *d, const void *buf, int len) { return spi_keep(d, "data", buf, len); }
+int spi_start_scheduler_sweep(struct dev *d, const void *buf, int len) { return spi_keep(d, "sweep", buf, len); }
+
+/* The bytes looped back are those sent: buf is left as it is. */
+int spi_data_loopback(struct dev *d, void *buf, int len) { return test_ok(d) ? len : -1; }
+
+/* The ADC's samples, from spi_adc.bin; their count. */
+int spi_adc_read(struct dev *d, void *buf, int len) { return test_ok(d) ? slurp(d->dir, "spi_adc.bin", buf, len) : -1; }

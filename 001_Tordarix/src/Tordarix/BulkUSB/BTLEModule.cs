@@ -372,7 +372,7 @@ namespace Tordarix.BulkUSB
 
 		/// <summary>
 		/// Keeps the first 8 non-zero bytes of the 32-byte key. Zeros are skipped, not treated as
-		/// an end, so "AB\0\0CD" gives "ABCD". The SerialNumber property is not set here.
+		/// an end, so "AB\0\0CD" gives "ABCD". The SerialNumber property is set to it.
 		/// </summary>
 		public bool ReadSerialNumber(ref string strSN)
 		{
@@ -389,7 +389,7 @@ namespace Tordarix.BulkUSB
 					if (sb.Length == 8)
 						break;
 				}
-				strSN = sb.ToString();
+				strSN = serialNumber = sb.ToString();
 				return true;
 			}
 

@@ -652,7 +652,7 @@ namespace Tordarix.BulkUSB
                         int length = Math.Min(blockSize, left);
                         if (!DfuDownload(wBlockNum++, data, offset, length))
                         {
-                            return false;
+                            goto EXIT;
                         }
 
                         offset += length;
@@ -718,6 +718,7 @@ namespace Tordarix.BulkUSB
                     OnUpdate(dev, API.UpdateOperation.Connecting, -1, -1);
                 }
                 Console.Out.WriteLine("Reconnecting to module");
+                Close();
                 if (Open(baudrate))
                 {
                     if (OnUpdate != null)
@@ -879,7 +880,7 @@ namespace Tordarix.BulkUSB
                         int length = Math.Min(blockSize, left);
                         if (!DfuDownload(wBlockNum++, data, offset, length))
                         {
-                            return false;
+                            goto EXIT;
                         }
 
                         offset += length;
@@ -949,6 +950,7 @@ namespace Tordarix.BulkUSB
                     OnUpdate(dev, API.UpdateOperation.Connecting, -1, -1);
                 }
                 Console.Out.WriteLine("Reconnecting to module");
+                Close();
                 if (Open(baudrate))
                 {
                     if (OnUpdate != null)

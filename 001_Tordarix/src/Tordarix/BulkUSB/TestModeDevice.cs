@@ -203,7 +203,7 @@ namespace Tordarix.BulkUSB
             for (int i = 0; i < GPSLOC_TRACKED_SIGNAL_REGION_COUNT; ++i)
             {
                 // Region i starts at i * stSize. For example, region 3 starts at byte 84.
-                regions[i] = (SignalTrackingRegion)Marshal.PtrToStructure(new IntPtr(pinnedPacket.AddrOfPinnedObject().ToInt32() + (i * stSize)), typeof(SignalTrackingRegion));
+                regions[i] = (SignalTrackingRegion)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(SignalTrackingRegion));
             }
 
             pinnedPacket.Free();
@@ -227,7 +227,7 @@ namespace Tordarix.BulkUSB
             for (int i = 0; i < GPSLOC_RECORD_CACHE_SIZE; ++i)
             {
                 // Entry i starts at i * stSize. For example, entry 2 starts at byte 104.
-                cache[i] = (RecordCacheLocation)Marshal.PtrToStructure(new IntPtr(pinnedPacket.AddrOfPinnedObject().ToInt32() + (i * stSize)), typeof(RecordCacheLocation));
+                cache[i] = (RecordCacheLocation)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(RecordCacheLocation));
             }
 
             pinnedPacket.Free();

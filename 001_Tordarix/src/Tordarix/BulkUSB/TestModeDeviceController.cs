@@ -79,6 +79,7 @@ namespace Tordarix.BulkUSB
 						{
 							API.boot_exit_ramcode(ptr);
 							API.bulk_device_close(ptr);
+							return;
 						}
 
 						current = new TestModeDevice(ptr, info);
