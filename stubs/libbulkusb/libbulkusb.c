@@ -19,6 +19,9 @@
  *     expansions    ids of the attached expansion modules, hex, one a line
  *     ramcode       kind of the ramcode running (flash, gps, poll ...); none without it
  *     flash.bin     internal flash: bootloader below 0x4000, flash1 to 0x40000, flash2 to 0x80000
+ *     expansion.bin the attached expansion display's flash, laid out as internal flash (its version
+ *                   pointer at 0x4020); the internal-flash calls act on it while the passthrough
+ *                   ramcode runs
  *     eeprom.bin, xflash.bin, dspflash.bin, gps.bin (GPS receiver flash, its version text at
  *                   0x3FF00), pflash.bin (database)
  * The modules on the UART, answered by the ramcode running (see uart_write):
@@ -83,11 +86,11 @@ typedef void(STDCALL *progress_cb)(void *dev, int op, int progress, int total);
 /* UpdateOperation codes */
 enum { CONNECTING, INITIALIZING, ERASING, READING, VERIFYING, WRITING, NO_PROGRESS = -1 };
 
-enum { FLASH, EEPROM, XFLASH, DSPFLASH, GPS, PFLASH, BLE, DISPLAY };
+enum { FLASH, EEPROM, XFLASH, DSPFLASH, GPS, PFLASH, BLE, DISPLAY, EXPANSION };
 static const struct { const char *file; unsigned size; } mems[] = {
 	{ "flash.bin", 0x80000 }, { "eeprom.bin", 0x800 }, { "xflash.bin", 0x80000 },
 	{ "dspflash.bin", 0x40000 }, { "gps.bin", 0x40000 }, { "pflash.bin", 0x180000 },
-	{ "ble.bin", 0x20000 }, { "display.bin", DISPLAY_W * DISPLAY_H * 2 },
+	{ "ble.bin", 0x20000 }, { "display.bin", DISPLAY_W * DISPLAY_H * 2 }, { "expansion.bin", 0x80000 },
 };
 
 /* Parts of database flash. A user block is 16384 8-byte pointers then 16384 16-byte records, a
@@ -217,13 +220,14 @@ static BOOL mem_io(const char *dir, int m, unsigned off, void *buf, int len, int
 }
 
 /* A fresh device: plugged in, in its bootloader, 12 V and one expansion display attached, a
- * version for each module (the GPS receiver's and the BLE module's too), EEPROM layout 2 with
- * four preferences and three stored errors, the Bluetooth module's PS keys. */
+ * version for each module (the GPS receiver's, the BLE module's and the display's too), EEPROM
+ * layout 2 with four preferences and three stored errors, the Bluetooth module's PS keys. */
 static void fresh(const char *dir)
 {
 	static const unsigned boot[4] = { 1, 4, 0, 0 }, app[4] = { 2, 1, 3, 37 };
 	static const unsigned audio[4] = { 1, 0, 0, 5 }, dsp[4] = { 1, 2, 0, 0 };
 	static const unsigned ble[4] = { 12, 3, 1, 2 }; /* build, hardware revision, config table 1.2 */
+	static const unsigned expansion[3] = { 0x4100, 1, 3 }; /* version pointer, then version 1.3 */
 	/* id, EEPROM address, function id, default, mask (maximum, minimum, step), option type */
 	static const unsigned prefs[4][6] = {
 		{ 0x13, 0x14000040, 1, 5, 0x0A000100, 1 }, { 0x14, 0x14000044, 2, 3, 0x05010100, 1 },
@@ -247,6 +251,8 @@ static void fresh(const char *dir)
 	mem_io(dir, FLASH, 0x4020, (void *)app, sizeof app, WRITE);
 	mem_io(dir, FLASH, PREF_TABLE, (void *)prefs, sizeof prefs, WRITE);
 	mem_io(dir, FLASH, ERROR_TABLE, (void *)errors, sizeof errors, WRITE);
+	mem_io(dir, EXPANSION, 0x4020, (void *)expansion, 4, WRITE);
+	mem_io(dir, EXPANSION, 0x4100, (void *)(expansion + 1), 8, WRITE);
 	mem_io(dir, EEPROM, 0, (void *)eeprom, sizeof eeprom, WRITE);
 	mem_io(dir, XFLASH, 0, (void *)audio, sizeof audio, WRITE);
 	mem_io(dir, DSPFLASH, 0, (void *)dsp, sizeof dsp, WRITE);
@@ -443,6 +449,9 @@ static int running(struct dev *d)
 	return RC_NONE;
 }
 
+/* The memory the internal-flash calls reach: the expansion display's through the passthrough. */
+static int flash_of(struct dev *d) { return running(d) == RC_PASSTHROUGH ? EXPANSION : FLASH; }
+
 /* version_info (major, minor, revision, build) of a module, from where its firmware keeps it. */
 BOOL boot_get_version(struct dev *d, unsigned char module, unsigned *v)
 {
@@ -456,7 +465,7 @@ BOOL boot_get_version(struct dev *d, unsigned char module, unsigned *v)
 	memset(v, 0, 4 * sizeof *v);
 	for (i = 0; i < sizeof at / sizeof at[0]; i++)
 		if (at[i].module == module) {
-			if (!xfer(d, at[i].mem, at[i].off, v, at[i].words * 4, READ, NO_PROGRESS))
+			if (!xfer(d, at[i].mem == FLASH ? flash_of(d) : at[i].mem, at[i].off, v, at[i].words * 4, READ, NO_PROGRESS))
 				return 0;
 			if (module == 0x0C) { /* EEPROM: the layout version in dword 0 */
 				v[1] = v[0] & 0xFFFF;
@@ -469,7 +478,7 @@ BOOL boot_get_version(struct dev *d, unsigned char module, unsigned *v)
 
 BOOL boot_read(struct dev *d, unsigned address, void *buf, int length)
 {
-	return xfer(d, FLASH, address, buf, length, READ, NO_PROGRESS);
+	return xfer(d, flash_of(d), address, buf, length, READ, NO_PROGRESS);
 }
 
 /* Runs the ramcode whose text names a kind; any other data is refused. */
@@ -550,23 +559,23 @@ BOOL flash_get_info(struct dev *d, struct flash_info *fi)
 
 BOOL flash_read(struct dev *d, unsigned address, void *buf, int length, BOOL update)
 {
-	return xfer(d, FLASH, address, buf, length, READ, update ? READING : NO_PROGRESS);
+	return xfer(d, flash_of(d), address, buf, length, READ, update ? READING : NO_PROGRESS);
 }
 
 BOOL flash_write(struct dev *d, unsigned address, const void *data, int length, BOOL update)
 {
 	return in_app(address, length)
-	    && xfer(d, FLASH, address, (void *)data, length, WRITE, update ? WRITING : NO_PROGRESS);
+	    && xfer(d, flash_of(d), address, (void *)data, length, WRITE, update ? WRITING : NO_PROGRESS);
 }
 
 BOOL flash_backup(struct dev *d, const char *filename)
 {
-	return backup(d, FLASH, APP_START, mems[FLASH].size - APP_START, filename);
+	return backup(d, flash_of(d), APP_START, mems[FLASH].size - APP_START, filename);
 }
 
 BOOL flash_erase(struct dev *d)
 {
-	return xfer(d, FLASH, APP_START, NULL, mems[FLASH].size - APP_START, ERASE, ERASING);
+	return xfer(d, flash_of(d), APP_START, NULL, mems[FLASH].size - APP_START, ERASE, ERASING);
 }
 
 /* data is flash1's part then flash2's, as the header gives them. */
@@ -576,8 +585,8 @@ BOOL flash_load(struct dev *d, struct flash_data_header *h, const unsigned char 
 	    || !in_app(h->flash1_start, h->flash1_length)
 	    || (h->flash2_length && !in_app(h->flash2_start, h->flash2_length)) || (erase_all && !flash_erase(d)))
 		return 0;
-	return xfer(d, FLASH, h->flash1_start, (void *)data, h->flash1_length, WRITE, WRITING)
-	    && xfer(d, FLASH, h->flash2_start, (void *)(data + h->flash1_length), h->flash2_length, WRITE, WRITING);
+	return xfer(d, flash_of(d), h->flash1_start, (void *)data, h->flash1_length, WRITE, WRITING)
+	    && xfer(d, flash_of(d), h->flash2_start, (void *)(data + h->flash1_length), h->flash2_length, WRITE, WRITING);
 }
 
 BOOL flash_set_serial_number(struct dev *d, const char *str)

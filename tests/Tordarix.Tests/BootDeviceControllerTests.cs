@@ -146,6 +146,22 @@ namespace Tordarix.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(read));
         }
 
+        [Fact]
+        public void ExpansionDisplayHasItsOwnMemoryBehindThePassthrough()
+        {
+            BootDeviceController controller = Attach();
+            string backup = InFiles("display.bin");
+
+            // Its version pointer at 0x4020 leads to 1.3; MAIN keeps 2.1.3.37 there.
+            Assert.Equal("1.3", Version(controller, ModuleId.EXPANSION_1_DISPLAY));
+            Assert.True(Run(controller, ControllerOperation.Backup, ModuleId.EXPANSION_1_DISPLAY, backup).Succeeded);
+            Assert.Equal(0x4100u, BitConverter.ToUInt32(File.ReadAllBytes(backup), 0x20));
+
+            Assert.True(Run(controller, ControllerOperation.Erase, ModuleId.EXPANSION_1_DISPLAY).Succeeded);
+            Assert.Equal("4294967295.4294967295", Version(controller, ModuleId.EXPANSION_1_DISPLAY));
+            Assert.Equal("2.1.3.37", Version(controller, ModuleId.MAIN));
+        }
+
         [Theory]
         [InlineData(ModuleId.XFLASH, 0x80000)]
         [InlineData(ModuleId.DSP_FLASH, 0x40000)]
