@@ -71,8 +71,7 @@ namespace Tordarix.Tests
             Assert.Equal(packet.Id, parsed.Id);
             Assert.Equal(packet.Message, parsed.Message);
             Assert.Equal(packet.Data, parsed.Data);
-            // V1 counts 5 ms ticks, so its time stamp comes back multiplied.
-            Assert.Equal(format == TraceParser.TraceFormat.V1 ? 200u : 40u, parsed.TimeStamp);
+            Assert.Equal(packet.TimeStamp, parsed.TimeStamp);
         }
     }
 }

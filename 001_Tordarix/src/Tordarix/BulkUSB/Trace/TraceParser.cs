@@ -284,7 +284,7 @@ namespace Tordarix.BulkUSB.Trace
             bw.Write((UInt16)(packet.Data.Length + HDR_SIZE));
             bw.Write((UInt16)packet.Id);
             bw.Write((UInt16)packet.Message);
-            bw.Write(packet.TimeStamp);
+            bw.Write((UInt32)(packet.TimeStamp / TICK_DURATION_MS));
             bw.Write(packet.PowerUpCount);
             bw.Write(packet.Reserved);
             bw.Write(packet.Data);
