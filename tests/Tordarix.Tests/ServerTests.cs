@@ -214,7 +214,8 @@ namespace Tordarix.Tests
             // Started from a Windows Forms program's message loop, the update ends that loop after
             // starting the setup (a console program would exit instead).
             AutoUpdater shown = new AutoUpdater("http://localhost", "dtservice", "Dt-Service-2026", "DetectorTools", new Version(2, 0, 0, 0));
-            string[] titles = Answering("UpdateForm", f => ((IButtonControl)f.AcceptButton).PerformClick(), () =>
+            string[] changeLog = null;
+            string[] titles = Answering("UpdateForm", f => { changeLog = ((TextBox)f.Controls["txtChangeLog"]).Lines; ((IButtonControl)f.AcceptButton).PerformClick(); }, () =>
             {
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 10 };
                 timer.Tick += (sender, e) =>
@@ -229,6 +230,7 @@ namespace Tordarix.Tests
             });
 
             Assert.Equal(new[] { "Detector Tools 2.1.0.0" }, titles);
+            Assert.Equal(File.ReadAllLines(Path.Combine(Data, "webdav", "AutoUpdate", "DetectorTools", "ReleaseNotes.txt")), changeLog);
             Assert.True(File.Exists(Path.Combine(shown.LocalPath, "ReleaseNotes.txt")));
             Assert.True(File.Exists(Path.Combine(shown.LocalPath, "setup.exe")));
             WaitFor(() => File.Exists(marker));

@@ -1,11 +1,13 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Tordarix.AutoUpdate
 {
     /// <summary>
     /// Asks the user whether to download the update that AutoUpdater found. It shows the
-    /// configuration's title, version and change log; Download closes it with DialogResult.OK,
+    /// configuration's title and version, and the text of the change-log file that the configuration
+    /// names, fetched from the update's folder; Download closes it with DialogResult.OK,
     /// Later with DialogResult.Cancel.
     /// </summary>
     public class UpdateForm : Form
@@ -22,7 +24,20 @@ namespace Tordarix.AutoUpdate
             AutoUpdateConfig config = updater.Config;
             this.Text = config.Title + " " + config.Version;
             lblTitle.Text = String.Format("Version {0} of {1} is available.", config.Version, config.Title);
-            txtChangeLog.Text = config.ChangeLog;
+            if (config.ChangeLog != null)
+            {
+                string changeLogFile = Path.Combine(updater.LocalPath, Path.GetFileName(config.ChangeLog));
+                DownloadCompleteDel showChangeLog = statusCode =>
+                {
+                    if (statusCode == 200)
+                    {
+                        txtChangeLog.Lines = File.ReadAllLines(changeLogFile);
+                    }
+                };
+                updater.Client.DownloadComplete += showChangeLog;
+                updater.Client.Download(config.ChangeLog, changeLogFile);
+                updater.Client.DownloadComplete -= showChangeLog;
+            }
         }
 
         private void InitializeComponent()
