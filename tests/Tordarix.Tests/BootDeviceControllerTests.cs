@@ -46,7 +46,11 @@ namespace Tordarix.Tests
             {
                 Environment.CurrentDirectory = InFiles("");
                 File.WriteAllText("device.edb", catalogue.ToString());
-                Assert.Equal("Tordarix T1", new BootDeviceController("device.edb", "us-east-1", "tordarix-devices").Database.Devices[0].Name);
+                DeviceDatabase database = new BootDeviceController("device.edb", "us-east-1", "tordarix-devices").Database;
+                Assert.Equal("Tordarix T1", database.Devices[0].Name);
+                // A device's updateable modules are looked up from its own updateable list.
+                database.Devices[0].UpdateableModules = new[] { (int)ModuleId.BLUETOOTH };
+                Assert.Equal("BLUETOOTH", Assert.Single(database.GetDeviceUpdateableModules(database.Devices[0])).Name);
 
                 // A cached copy with a Version asks S3 for a newer one; this one has none.
                 File.Delete("device.edb");

@@ -45,6 +45,10 @@ namespace Tordarix.Tests
         {
             BLC blc = new BLC();
             blc.SetBLCKeysFromString("&CE08 = 01 00 00 00\nSCE50 = T a b l e");
+            // A table read later overwrites the keys it sets again.
+            blc.SetBLCKeysFromString("&CE08 = 03 00 00 00\nSCE50 = N e w");
+            Assert.Equal(new byte[] { 0x03, 0x00, 0x00, 0x00 }, blc.GetValue(0xCE08));
+            Assert.Equal(new byte[] { (byte)'N', (byte)'e', (byte)'w' }, blc.GetValue(0xCE50));
             File.WriteAllLines(file, new[] { "// file", "&CE08 = 02 00 00 00", "SCE50 = M y _ D e t ~", "&CEF0 -" });
             blc.SetBLCKeysFromFile(file);
 

@@ -106,6 +106,7 @@ namespace Tordarix.Tests
 
             Assert.Equal("ramcode:flash", Encoding.ASCII.GetString(controller.GetRamcode(RamcodeModule.FLASH)));
             Assert.Equal(6, controller.Info.Ramcode.Length);
+            Assert.All(controller.Info.Ramcode, r => Assert.Equal(Convert.ToBase64String(r.baData), r.Data));
             Assert.Equal(new[] { 11, 12 }, controller.Info.Images.Select(i => i.Id));
             // The expansion display found at attach is added to the lists the server gave.
             Assert.Equal(14 + 1, controller.DefaultModules.Length);
@@ -114,9 +115,47 @@ namespace Tordarix.Tests
             Assert.Equal(10 + 1, controller.UpdateableAllModules.Length);
             Assert.Equal(8, controller.Info.ProductionModules.Length);
 
+            // Attached again, the device gets its lists anew, not the last ones with its modules
+            // added once more.
+            ManualResetEvent attached = new ManualResetEvent(false);
+            controller.OnDeviceDetach += device => { };
+            controller.OnDeviceAttach += device => attached.Set();
+            File.Delete(InDevice("present"));
+            WaitFor(() => controller.Device == null);
+            File.WriteAllText(InDevice("present"), "");
+            Assert.True(attached.WaitOne(5000));
+            Assert.Equal(14 + 1, controller.DefaultModules.Length);
+
             DeviceControllerResult supported = Run(controller, ControllerOperation.GetSupportedDevices, default(ModuleId));
             Assert.True(supported.Succeeded);
             Assert.Equal(new[] { "Tordarix T1", "Tordarix T2", "Tordarix R1 Remote" }, ((SupportedDeviceInfo[])supported.Result).Select(d => d.Name));
+        }
+
+        [Fact]
+        public void DeviceAttachesWithoutInfoWhenTheServerListsNoDevices()
+        {
+            string data = InFiles("data");
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "device.edb"), "{ \"Devices\": [], \"Modules\": [], \"Preferences\": [], \"BleConfigTables\": [] }");
+            JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(Data, "server.json")));
+            settings["Catalogue"] = "device.edb";
+            File.WriteAllText(Path.Combine(data, "server.json"), settings.ToString());
+            server.Stop();
+            TordarixServer empty = new TordarixServer(80, data);
+            empty.Start();
+            try
+            {
+                BootDeviceController controller = new BootDeviceController();
+                Assert.Null(controller.Database.Devices);
+                controller.OnDeviceAttach += device => { };
+                controller.Poll();
+                Assert.Equal("TDX0001234", controller.Device.SerialNumber);
+                Assert.Null(controller.Info);
+            }
+            finally
+            {
+                empty.Stop();
+            }
         }
 
         [Fact]

@@ -274,7 +274,7 @@ namespace Tordarix.Bluetooth
                                     }
 
 
-                                    psKeys.Add(k, value);
+                                    psKeys[k] = value;
                                 }
                             }
                             catch (Exception)
@@ -311,7 +311,7 @@ namespace Tordarix.Bluetooth
                                     }
 
 
-                                    psKeys.Add(k, value);
+                                    psKeys[k] = value;
                                 }
                             }
                             catch (Exception)

@@ -38,7 +38,7 @@ namespace Tordarix.Bluetooth
 
             int len = (packet[1] >> 4 & 0x0F) | packet[2] << 4;
             Payload = new byte[len];
-            if (len > 0 && len < length - 4)
+            if (len > 0 && len <= length - 4)
                 Array.Copy(packet, 4, Payload, 0, len);
 
             if ((packet[0] & CRC_PRESENT) != 0)

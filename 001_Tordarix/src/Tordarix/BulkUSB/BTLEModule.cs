@@ -122,16 +122,16 @@ namespace Tordarix.BulkUSB
 		#region Module interface
 
 		/// <summary>
-		/// If the module already answers a ping, it is taken as open and no baud rate is set.
-		/// Otherwise the two sync bytes in the local NAK array, not the 0x33 constant, are sent up
-		/// to three times. open becomes true as soon as UartWrite reports success, and no reply is
-		/// read here.
+		/// If the module already answers a ping with a Success status, it is taken as open and no
+		/// baud rate is set. Otherwise the two sync bytes in the local NAK array, not the 0x33
+		/// constant, are sent up to three times. open becomes true as soon as UartWrite reports
+		/// success, and no reply to the sync is read here.
 		/// </summary>
 		public bool Open(uint baudrate = 57600)
 		{
 			byte[] NAK = { 0x55, 0x55 };
 
-			if (this.WriteCommand(COMMAND_PING, null, 0, 0))
+			if (this.WriteCommand(COMMAND_PING, null, 0, 0) && GetCommandStatus() == CommandStatus.Success)
 			{
 				this.open = true;
 				return this.open;
@@ -493,7 +493,8 @@ namespace Tordarix.BulkUSB
 					byte[] writeBuf = { ACK };
 
 					
-					if (UartRead(buffer, 1000) <= 0)
+					// A reply shorter than the chunk fails the read.
+					if (UartRead(buffer, 1000) < chunk)
 					{
 						return false;
 					}					

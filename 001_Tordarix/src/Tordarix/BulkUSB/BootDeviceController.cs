@@ -914,7 +914,7 @@ namespace Tordarix.BulkUSB
                                         break;
                                     }
                                 }
- 
+                                GSModule.Close();
                             }
                             else
                             {
@@ -1186,7 +1186,8 @@ namespace Tordarix.BulkUSB
 		private void GetDeviceInfo()
 		{
             string strResponse = string.Empty;
-			if (current != null && Database != null)
+			// Devices is null when the web service listed none; the device then has no Info.
+			if (current != null && Database != null && Database.Devices != null)
 			{
 				// The first database entry whose ProductId matches is used; the break at the end
 				// of the match stops the search.
@@ -1282,6 +1283,11 @@ namespace Tordarix.BulkUSB
 
                             }
 
+                            // The module lists are cleared first, so they are fetched again on every
+                            // attach and belong to the device attached now.
+                            DefaultModules = null;
+                            ProductionModules = null;
+
                             if (DefaultModules == null)
                             {
                                 List<Module> tempModList = new List<Module>();
@@ -1349,9 +1355,7 @@ namespace Tordarix.BulkUSB
                                 }
                                 ProductionModules = tempModList.ToArray();
                             }
-                            // The updateable lists are cleared first, so they are fetched again on
-                            // every attach. DefaultModules and ProductionModules are fetched only
-                            // while they are still null.
+                            // The updateable lists are cleared the same way.
                             UpdateableModules = null;
 
                             if (UpdateableModules == null)

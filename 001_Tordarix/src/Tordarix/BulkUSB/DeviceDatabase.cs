@@ -259,7 +259,7 @@ namespace Tordarix.BulkUSB
             {
                 for (int j = 0; j < Modules.Count; j++)
                 {
-                    if (Modules[j].Id == device.Modules[i]&&Modules[j].SupportsLoad)
+                    if (Modules[j].Id == device.UpdateableModules[i]&&Modules[j].SupportsLoad)
                     {
                         Modules[j].CurrentVersion = "";
                         modules.Add(Modules[j]);

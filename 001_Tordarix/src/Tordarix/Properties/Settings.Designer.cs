@@ -23,5 +23,15 @@ namespace Tordarix.Properties
                 return ((string)(this["Tordarix_DT_EWS_DTInterim"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
+        [global::System.Configuration.DefaultSettingValueAttribute("server=203.0.113.10;port=3307;uid=<db_user>;pwd=<db_password>;database=engtoolsdb;pooling=false;check parameters=false")]
+        public string DBConn {
+            get {
+                return ((string)(this["DBConn"]));
+            }
+        }
     }
 }

@@ -282,11 +282,13 @@ namespace Tordarix.BulkUSB.Data
         {            
             string conn = string.Empty;
 
-            // With pooling=false, each DataConnector opens a fresh server connection, and closing
-            // it really ends that connection. With check parameters=false, the driver does not
-            // look up the procedure's parameter list, so the names and order in each paramArr must
-            // match the procedure as declared.
-            conn = "server=203.0.113.10;port=3307;uid=<db_user>;pwd=<db_password>;database=engtoolsdb;pooling=false;check parameters=false";
+            // The string is the DBConn setting, so the server and its account are changed in the
+            // application's configuration file, without a rebuild. With pooling=false, each
+            // DataConnector opens a fresh server connection, and closing it really ends that
+            // connection. With check parameters=false, the driver does not look up the procedure's
+            // parameter list, so the names and order in each paramArr must match the procedure as
+            // declared.
+            conn = Properties.Settings.Default.DBConn;
 
             // The password value is masked before the string is written to the console. Everything
             // else in the string is printed as it is.

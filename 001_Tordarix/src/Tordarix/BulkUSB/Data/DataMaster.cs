@@ -388,18 +388,19 @@ namespace Tordarix.BulkUSB.Data
                     ramCode.Name = Convert.ToString(dr["Name"]);
                 }
                 // Data follows the same two forms as the image column: Base64 text is decoded and
-                // anything else is cast to byte[]. baData receives the bytes in both cases.
+                // anything else is cast to byte[]. baData receives the bytes in both cases, and Data
+                // their Base64 text.
                 if (dr.Table.Columns.Contains("Data") && dr["Data"] != DBNull.Value)
                 {
                     if (dr["Data"].GetType() == typeof(string))
                     {
                         ramCode.baData = Convert.FromBase64String((string)dr["Data"]);
-                        ramCode.Data = Convert.ToString(ramCode.baData);
+                        ramCode.Data = Convert.ToBase64String(ramCode.baData);
                     }
                     else
                     {
                         ramCode.baData = (byte[])dr["Data"];
-                        ramCode.Data = Convert.ToString(ramCode.baData);
+                        ramCode.Data = Convert.ToBase64String(ramCode.baData);
                     }
                 }
             }
@@ -412,7 +413,7 @@ namespace Tordarix.BulkUSB.Data
             {
                 if (dr.Table.Columns.Contains("IData") && dr["IData"] != DBNull.Value)
                 {
-                    byte[] value = (byte[])dr["IData"];
+                    return (byte[])dr["IData"];
                 }
             }
             return null;

@@ -204,7 +204,10 @@ namespace Tordarix.BulkUSB.Trace
                 switch (b)
                 {
                     case END:
-                        // Back-to-back END bytes give an empty frame, which is skipped.
+                        // Back-to-back END bytes give an empty frame, which is skipped. A frame
+                        // shorter than the 6 bytes of ID, message and timestamp is dropped.
+                        if (message.Count < 6)
+                            message.Clear();
                         if (message.Count>0)
                         {
                             //1 byte: trace ID
