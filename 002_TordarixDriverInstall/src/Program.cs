@@ -89,10 +89,10 @@ namespace Tordarix.DriverInstall
         {
             get
             {
-                // The folder sits at the root of the drive holding the executable.
-                // GetDirectoryRoot ends in a backslash, so D:\Apps\ gives
-                // D:\Tordarix\DriverInstallation.
-                string strPath = Directory.GetDirectoryRoot(AppDomain.CurrentDomain.BaseDirectory) + @"Tordarix\DriverInstallation";
+                // The folder sits in the temporary folder of the user running the installer, which
+                // other users cannot write to, so nobody else can place or swap the files it
+                // unpacks before they run with the installer's rights.
+                string strPath = Path.Combine(Path.GetTempPath(), @"Tordarix\DriverInstallation");
                 
                 // Every read creates the folder if it is missing, so callers never see it absent.
                 if (!Directory.Exists(strPath))
@@ -268,6 +268,10 @@ namespace Tordarix.DriverInstall
         /// </summary>
         private void RunCommand(string strArg)
         {
+            // A missing .inf gives no arguments, and cmd started without any would wait for input.
+            if (string.IsNullOrEmpty(strArg))
+                return;
+
             // Replace the /l with /L if exists (Add/Remove driver issue).
             if (strArg.Contains("/l "))
                 strArg = strArg.Replace("/l ", "/L ");
@@ -281,7 +285,7 @@ namespace Tordarix.DriverInstall
                 CreateNoWindow =true,//USE SHELL EXCUTE MUST BE FALSE IF CREATE NO WINDOW IS TRUE
 
                 FileName = "cmd",
-                Arguments = strArg.ToLower(),
+                Arguments = strArg,
                 WindowStyle = ProcessWindowStyle.Hidden
             }))
             {

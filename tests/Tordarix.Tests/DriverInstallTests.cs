@@ -14,7 +14,7 @@ namespace Tordarix.Tests
     [Collection("DriverInstall")]
     public class DriverInstallTests : IDisposable
     {
-        private static readonly string Root = Path.Combine(Directory.GetDirectoryRoot(AppDomain.CurrentDomain.BaseDirectory), "Tordarix", "DriverInstallation");
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "Tordarix", "DriverInstallation");
         private static readonly string[] Packages = { "TORDARIX_Virtual_Serial", "TordarixBoot", "CobraBoot" };
         private readonly string log = Path.GetTempFileName();
 
@@ -84,7 +84,7 @@ namespace Tordarix.Tests
             form.Run(0);
             form.Run(1);
             form.Clean();
-            Assert.Equal(new[] { "install", "unknown", "install", "uninstall", "unknown", "uninstall" }, Calls().Select(c => c.Split(' ')[0]));
+            Assert.Equal(new[] { "install", "install", "uninstall", "uninstall" }, Calls().Select(c => c.Split(' ')[0]));
         }
     }
 }
