@@ -26,6 +26,7 @@ namespace Tordarix.Tests
         {
             string text = IEncryption.EncryptString("Update failed", PASS);
             Assert.Equal("Update failed", IEncryption.DecryptString(text, PASS));
+            Assert.Equal("Why? Ok?", IEncryption.DecryptString(IEncryption.EncryptString("Why? Ok?", PASS), PASS));
 
             byte[] data = Encoding.ASCII.GetBytes("sixteen bytes!!!");
             Assert.Equal(data, IEncryption.Decrypt(IEncryption.Encrypt(data, PASS), PASS));

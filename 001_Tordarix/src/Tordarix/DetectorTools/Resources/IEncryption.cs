@@ -92,8 +92,9 @@ namespace Tordarix.DetectorTools.Resources
             FileEncryption fileEncryptor = new FileEncryption();
             string strDecText = fileEncryptor.Decrypt(strEncText, strPass);
 
+            // EncryptString pads the text with leading '?' characters, which are removed again.
             if (!string.IsNullOrEmpty(strDecText))
-                    return strDecText.Replace("?", string.Empty);
+                    return strDecText.TrimStart('?');
 
             return string.Empty;
         } // Decrypt
