@@ -33,6 +33,8 @@ namespace Tordarix.Tests
 
             byte[] zip = Encoding.ASCII.GetBytes("PK not a multiple of 16");
             Assert.Equal(zip, IEncryption.DecryptFile(IEncryption.EncryptFile(zip, PASS), PASS));
+            // Trailing '?' bytes are taken as the padding, so data of '?' alone comes back empty.
+            Assert.Empty(IEncryption.DecryptFile(IEncryption.EncryptFile(Encoding.ASCII.GetBytes("??"), PASS), PASS));
         }
 
         [Fact]

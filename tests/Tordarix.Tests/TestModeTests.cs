@@ -146,6 +146,12 @@ namespace Tordarix.Tests
             TestModeDevice handed = Assert.Single(attached);
             Assert.True(handed.IsTestMode);
             Assert.True(handed.PlayTone(440));
+
+            // Unplugged with no detach handler set, it is let go, and taken again when it is back.
+            File.Delete(InDevice("present"));
+            WaitFor(() => controller.Device == null);
+            File.WriteAllText(InDevice("present"), "");
+            WaitFor(() => attached.Count == 2);
         }
     }
 }

@@ -119,6 +119,10 @@ namespace Tordarix.AutoUpdate
                     File.Delete(configFile);
                 }
             }
+            else
+            {
+                File.Delete(configFile);
+            }
         }
        
         private void ShowUI()

@@ -40,7 +40,7 @@ namespace Tordarix.Bluetooth
             if (payload != null)
             {
                 Payload = payload;
-                Length = (ushort)((10 + payload.Length) / 2);
+                Length = (ushort)((10 + payload.Length + 1) / 2);
                 if (Length < 9)
                     Length = 9;
             }

@@ -36,6 +36,8 @@ namespace Tordarix.Bluetooth
 
                 while ((line = sr.ReadLine()) != null)
                 {
+                    // Every line of the file counts, so an error names the file's own line number.
+                    lineCnt++;
                     line = line.Trim();
                     if (!line.StartsWith("//"))
                     {
@@ -93,6 +95,8 @@ namespace Tordarix.Bluetooth
                                         // Substitute space for '_' character
                                         if (value[i] == '_')
                                             value[i] = (byte)' ';
+                                        else if (value[i] == '~')
+                                            value[i] = (byte)0;
                                     }
 
                                     psKeys.Add(k, value);
@@ -104,8 +108,6 @@ namespace Tordarix.Bluetooth
                                 continue;
                             }
                         }
-
-                        lineCnt++;
                     }
                 }
             }
@@ -134,6 +136,8 @@ namespace Tordarix.Bluetooth
 
                 while ((line = sr.ReadLine()) != null)
                 {
+                    // Every line of the file counts, so an error names the file's own line number.
+                    lineCnt++;
                     line = line.Trim();
                     if (!line.StartsWith("//"))
                     {
@@ -218,8 +222,6 @@ namespace Tordarix.Bluetooth
                                 continue;
                             }
                         }
-
-                        lineCnt++;
                     }
                 }
             }

@@ -35,6 +35,8 @@ namespace Tordarix.Bluetooth
 
                 while ((line = sr.ReadLine()) != null)
                 {
+                    // Every line of the file counts, so an error names the file's own line number.
+                    lineCnt++;
                     line = line.Trim();
                     if (!line.StartsWith("//"))
                     {
@@ -65,7 +67,6 @@ namespace Tordarix.Bluetooth
                                 continue;
                             }
                         }
-                        lineCnt++;
                     }
                 }
             }

@@ -544,9 +544,8 @@ namespace Tordarix.BulkUSB
 		public bool Load(string dfuFilename, uint baudrate = 57600)
 		{
 			IntelHex intel = new IntelHex(0xFF);
-			Stream f = new FileStream(dfuFilename, FileMode.Open);
-			intel.Parse(f);
-			f.Close();
+			using (Stream f = new FileStream(dfuFilename, FileMode.Open))
+				intel.Parse(f);
 
 			return Load(ref intel, baudrate);
 		}

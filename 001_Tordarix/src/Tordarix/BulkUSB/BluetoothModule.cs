@@ -1180,7 +1180,9 @@ namespace Tordarix.BulkUSB
             byte[] packet = new byte[BCSP_MAX_PACKET_LEN];
 
             linkState = LinkState.shy;
-            lastTx = 0;
+            // Set as if the last sync went out just over TSHY_TIMEOUT ago, so the first sync is
+            // sent at once whatever the sign of the tick count.
+            lastTx = Environment.TickCount - TSHY_TIMEOUT - 1;
             txack = 0;
             rxack = 0;
             txseq = 0;

@@ -1450,6 +1450,7 @@ namespace Tordarix.BulkUSB
 
             // recs is null only when the backup itself fails; a table with no valid entries gives
             // an empty array.
+            File.Delete(filename);
             recs = null;
             return false;
         }
@@ -1535,6 +1536,7 @@ namespace Tordarix.BulkUSB
                 return true;
             }
 
+            File.Delete(filename);
             recs = null;
             return false;
         }
@@ -1645,6 +1647,7 @@ namespace Tordarix.BulkUSB
                 return true;
             }
 
+            File.Delete(filename);
             recs = null;
             return false;
         }
@@ -2009,7 +2012,8 @@ namespace Tordarix.BulkUSB
             uint val = 0;
             for (int i = 0; i < error_count; ++i)
             {
-                API.eeprom_read_dword(devPtr, counts, ref val);
+                if (!API.eeprom_read_dword(devPtr, counts, ref val))
+                    throw new Exception("Failed to read from EEPROM");
                 errors[i].Count = (int)val;
 
                 counts += 4;
@@ -2177,14 +2181,18 @@ namespace Tordarix.BulkUSB
         {
             API.gps_flash_desc desc = new API.gps_flash_desc();
 
-            // Every GPS helper opens at 115200. An open or operation failure throws, and only
-            // gps_close's result is returned.
+            // Every GPS helper opens at 115200. An open or operation failure throws, an operation
+            // failure after closing the module again; otherwise only gps_close's result is
+            // returned.
             if (!API.gps_open(devPtr, 115200, ref desc))
                 throw new System.Exception("Failed to open GPS module");
 
             // The erase covers the whole capacity that gps_open reported.
             if (!API.gps_erase(devPtr, ref desc, 0, (int)desc.capacity))
+            {
+                API.gps_close(devPtr);
                 throw new System.Exception("Failed to erase gps module");
+            }
 
             return API.gps_close(devPtr);
         }
@@ -2203,7 +2211,10 @@ namespace Tordarix.BulkUSB
                 throw new System.Exception("Failed to open GPS module");
 
             if (!API.gps_read(devPtr, offset, data, length))
+            {
+                API.gps_close(devPtr);
                 throw new System.Exception("Failed to read gps module");
+            }
 
             return API.gps_close(devPtr);
         }
@@ -2222,7 +2233,10 @@ namespace Tordarix.BulkUSB
                 throw new System.Exception("Failed to open GPS module");
 
             if (!API.gps_write(devPtr, offset, data, length))
+            {
+                API.gps_close(devPtr);
                 throw new System.Exception("Failed to write gps module");
+            }
 
             return API.gps_close(devPtr);
         }
@@ -2242,7 +2256,10 @@ namespace Tordarix.BulkUSB
             // Only S19 data within 0..capacity is loaded; anything outside that range is dropped.
             FilteredDataSet filtData = file.FilteredData(0, desc.capacity);
             if (!API.gps_load(devPtr, ref desc, 0, filtData.data, filtData.data.Length))
+            {
+                API.gps_close(devPtr);
                 throw new System.Exception("Failed to load gps module firmware");
+            }
 
             return API.gps_close(devPtr);
         }

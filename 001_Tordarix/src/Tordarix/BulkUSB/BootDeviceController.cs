@@ -1168,12 +1168,12 @@ namespace Tordarix.BulkUSB
 		/// </summary>
 		private void DeviceDetach(ref BulkDeviceInfo info)
 		{
-			// The detach is matched by device path. The handler runs before the device is closed,
-			// so it can still read the device object. current is cleared only when an
-			// OnDeviceDetach handler is attached; otherwise later attaches are ignored.
-			if (OnDeviceDetach != null && current != null && current.DevicePath == info.devicePath)
+			// The detach is matched by device path. The handler, if any, runs before the device is
+			// closed, so it can still read the device object.
+			if (current != null && current.DevicePath == info.devicePath)
 			{
-				OnDeviceDetach(current);
+				if (OnDeviceDetach != null)
+					OnDeviceDetach(current);
 				API.bulk_device_close(current.DevPtr);
 				current = null;
 			}
@@ -1633,7 +1633,6 @@ namespace Tordarix.BulkUSB
                 catch (IOException ie)
                 {
                     Console.WriteLine("IO Exception: {0}", ie.Message.ToString());
-                    iStream = null;
                 }
                 finally
                 {

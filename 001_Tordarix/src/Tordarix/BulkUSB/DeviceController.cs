@@ -75,14 +75,16 @@ namespace Tordarix.BulkUSB
 		}
 
 		/// <summary>
-		/// Matches by device path. The handler runs before the handle is closed and cleared.
+		/// Matches by device path. The handler, if any, runs before the handle is closed and
+		/// cleared.
 		/// </summary>
 		private void DeviceDetach(ref BulkDeviceInfo info)
 		{
 
-			if (OnDeviceDetach != null && current != null && current.DevicePath == info.devicePath)
+			if (current != null && current.DevicePath == info.devicePath)
 			{
-				OnDeviceDetach(current);
+				if (OnDeviceDetach != null)
+					OnDeviceDetach(current);
 				API.bulk_device_close(current.DevPtr);
 				current = null;
 			}

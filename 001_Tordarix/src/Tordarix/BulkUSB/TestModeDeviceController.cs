@@ -93,10 +93,12 @@ namespace Tordarix.BulkUSB
 
 		private void DeviceDetach(ref BulkDeviceInfo info)
 		{
-			// Matches by device path. The handler runs before the handle is closed and cleared.
-			if (OnDeviceDetach != null && current != null && current.DevicePath == info.devicePath)
+			// Matches by device path. The handler, if any, runs before the handle is closed and
+			// cleared.
+			if (current != null && current.DevicePath == info.devicePath)
 			{
-				OnDeviceDetach(current);
+				if (OnDeviceDetach != null)
+					OnDeviceDetach(current);
 				API.bulk_device_close(current.DevPtr);
 				current = null;
 			}

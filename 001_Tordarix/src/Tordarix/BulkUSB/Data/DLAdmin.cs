@@ -67,7 +67,7 @@ namespace Tordarix.BulkUSB.Data
                 // Id is replaced only by a positive returned value. A zero or negative result
                 // leaves the caller's Id as it was, so a caller that passes in 0 can tell that no
                 // row id came back.
-                if (paramArr[3].Value != null && Convert.ToInt32(paramArr[3].Value) > 0)
+                if (paramArr[3].Value != null && paramArr[3].Value != DBNull.Value && Convert.ToInt32(paramArr[3].Value) > 0)
                 {
                     Id = Convert.ToInt32(paramArr[3].Value);
                 }
@@ -106,7 +106,7 @@ namespace Tordarix.BulkUSB.Data
                     CommandType.StoredProcedure,
                     ref paramArr);
                 // Same rule as AddDevice: only a positive row id overwrites the caller's Id.
-                if (paramArr[1].Value != null && Convert.ToInt32(paramArr[1].Value) > 0)
+                if (paramArr[1].Value != null && paramArr[1].Value != DBNull.Value && Convert.ToInt32(paramArr[1].Value) > 0)
                 {
                     Id = Convert.ToInt32(paramArr[1].Value);
                 }
@@ -145,7 +145,7 @@ namespace Tordarix.BulkUSB.Data
                 dc.ExecNonQuery(this.DBConn, sp_name,
                     CommandType.StoredProcedure,
                     ref paramArr);
-                if (paramArr[1].Value != null && Convert.ToInt32(paramArr[1].Value) > 0)
+                if (paramArr[1].Value != null && paramArr[1].Value != DBNull.Value && Convert.ToInt32(paramArr[1].Value) > 0)
                 {
                     Id = Convert.ToInt32(paramArr[1].Value);
                 }
@@ -188,7 +188,7 @@ namespace Tordarix.BulkUSB.Data
                     CommandType.StoredProcedure,
                     ref paramArr);
                 // As in the other Add methods, a non-positive result leaves Id unchanged.
-                if(paramArr[2].Value != null && Convert.ToInt32(paramArr[2].Value) > 0)
+                if(paramArr[2].Value != null && paramArr[2].Value != DBNull.Value && Convert.ToInt32(paramArr[2].Value) > 0)
                 {
                     Id = Convert.ToInt32(paramArr[2].Value);
                 }                

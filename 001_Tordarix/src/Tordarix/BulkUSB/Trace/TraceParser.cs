@@ -55,12 +55,12 @@ namespace Tordarix.BulkUSB.Trace
 
         public void Parse(byte[] data, int offset, int length)
         {
-            // The format is fixed by the first chunk parsed while Unknown: a leading END byte
-            // selects V2. Reset does not clear Format.
-            if (Format == TraceFormat.Unknown)
+            // The format is fixed by the first non-empty chunk parsed while Unknown: a leading END
+            // byte selects V2. Reset does not clear Format.
+            if (Format == TraceFormat.Unknown && length > 0)
             {
                 // Quick check to determine which version of trace packets we are receiving.
-                if (data[0] == END)
+                if (data[offset] == END)
                 {
                     Format = TraceFormat.V2;
                 }

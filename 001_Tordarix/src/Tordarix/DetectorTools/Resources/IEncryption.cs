@@ -116,7 +116,7 @@ namespace Tordarix.DetectorTools.Resources
             {
                 int n;
 
-                for (n = byteDecData.Length; byteDecData[n - 1] == Convert.ToByte('?'); n--)
+                for (n = byteDecData.Length; n > 0 && byteDecData[n - 1] == Convert.ToByte('?'); n--)
                     ;
 
                 byte[] byteDecDataTemp = (byte[])byteDecData.Clone();
@@ -291,7 +291,7 @@ namespace Tordarix.DetectorTools.Resources
             {
                 FileStream fsIn = new FileStream(fileIn, FileMode.Open,
                                                   FileAccess.Read);
-                FileStream fsOut = new FileStream(fileOut, FileMode.OpenOrCreate,
+                FileStream fsOut = new FileStream(fileOut, FileMode.Create,
                                                    FileAccess.Write);
 
                 PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
@@ -425,7 +425,7 @@ namespace Tordarix.DetectorTools.Resources
                 {
                     FileStream fsIn = new FileStream(fileIn, FileMode.Open,
                                                       FileAccess.Read);
-                    FileStream fsOut = new FileStream(fileOut, FileMode.OpenOrCreate,
+                    FileStream fsOut = new FileStream(fileOut, FileMode.Create,
                                                        FileAccess.Write);
 
                     PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
@@ -450,6 +450,7 @@ namespace Tordarix.DetectorTools.Resources
                 {
                     HandleException(ModuleName + ":" +
                                         MethodBase.GetCurrentMethod(), e);
+                    throw;
                 }
             } // Decrypt
 

@@ -245,10 +245,11 @@ namespace Tordarix.DetectorTools.Resources
                         System.IO.Directory.Delete(sDir, true);
                     }
 
-                    Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(sFile);
-                    System.Threading.Thread.Sleep(1000);
-                    zip.ExtractAll(UpdateDirectory, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                    zip.Dispose();
+                    using(Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(sFile))
+                    {
+                        System.Threading.Thread.Sleep(1000);
+                        zip.ExtractAll(UpdateDirectory, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                    }
 
                     //Extracted program release folder
                     if(System.IO.Directory.Exists(sDir))
