@@ -514,7 +514,7 @@ namespace Tordarix.BulkUSB
 
             BCCMD.PackU16(key, request, 0);
             BCCMD.PackU16(length, request, 2);
-            BCCMD.PackU16(0, request, 4);
+            BCCMD.PackU16(store, request, 4);
 
             byte[] response;
             if (BccmdGetRequest(0x7003, request, out response))
