@@ -196,17 +196,22 @@ namespace Tordarix.BulkUSB
             int stSize = Marshal.SizeOf(typeof(SignalTrackingRegion));
             byte[] data = new byte[stSize * GPSLOC_TRACKED_SIGNAL_REGION_COUNT];           
             // Pinned so the address used by PtrToStructure cannot move while the slices are
-            // copied. It is freed only after every entry has been read.
+            // copied. It is freed after every entry has been read, or when a call fails.
             GCHandle pinnedPacket = GCHandle.Alloc(data, GCHandleType.Pinned);
-            API.testmode_get_signal_tracking_regions(devPtr, data, data.Length);
-
-            for (int i = 0; i < GPSLOC_TRACKED_SIGNAL_REGION_COUNT; ++i)
+            try
             {
-                // Region i starts at i * stSize. For example, region 3 starts at byte 84.
-                regions[i] = (SignalTrackingRegion)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(SignalTrackingRegion));
-            }
+                API.testmode_get_signal_tracking_regions(devPtr, data, data.Length);
 
-            pinnedPacket.Free();
+                for (int i = 0; i < GPSLOC_TRACKED_SIGNAL_REGION_COUNT; ++i)
+                {
+                    // Region i starts at i * stSize. For example, region 3 starts at byte 84.
+                    regions[i] = (SignalTrackingRegion)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(SignalTrackingRegion));
+                }
+            }
+            finally
+            {
+                pinnedPacket.Free();
+            }
 
             return regions.ToList<SignalTrackingRegion>();
         }
@@ -222,15 +227,20 @@ namespace Tordarix.BulkUSB
             int stSize = Marshal.SizeOf(typeof(RecordCacheLocation));
             byte[] data = new byte[stSize * GPSLOC_RECORD_CACHE_SIZE];           
             GCHandle pinnedPacket = GCHandle.Alloc(data, GCHandleType.Pinned);
-            API.testmode_get_marker_cache(devPtr, data, data.Length);
-
-            for (int i = 0; i < GPSLOC_RECORD_CACHE_SIZE; ++i)
+            try
             {
-                // Entry i starts at i * stSize. For example, entry 2 starts at byte 104.
-                cache[i] = (RecordCacheLocation)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(RecordCacheLocation));
-            }
+                API.testmode_get_marker_cache(devPtr, data, data.Length);
 
-            pinnedPacket.Free();
+                for (int i = 0; i < GPSLOC_RECORD_CACHE_SIZE; ++i)
+                {
+                    // Entry i starts at i * stSize. For example, entry 2 starts at byte 104.
+                    cache[i] = (RecordCacheLocation)Marshal.PtrToStructure(IntPtr.Add(pinnedPacket.AddrOfPinnedObject(), i * stSize), typeof(RecordCacheLocation));
+                }
+            }
+            finally
+            {
+                pinnedPacket.Free();
+            }
 
             return cache.ToList<RecordCacheLocation>();
         }

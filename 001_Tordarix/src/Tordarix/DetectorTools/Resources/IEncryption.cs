@@ -289,56 +289,58 @@ namespace Tordarix.DetectorTools.Resources
             internal void Encrypt(string fileIn, string fileOut,
                                   string Password)
             {
-                FileStream fsIn = new FileStream(fileIn, FileMode.Open,
-                                                  FileAccess.Read);
-                FileStream fsOut = new FileStream(fileOut, FileMode.Create,
-                                                   FileAccess.Write);
-
-                PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
-                                                    Salt);
-
-                Rijndael alg = Rijndael.Create();
-                alg.Padding = PaddingMode.Zeros;
-                alg.Key = pdb.GetBytes(32);
-                alg.IV = pdb.GetBytes(16);
-                CryptoStream cs = new CryptoStream(fsOut,
-                                                    alg.CreateEncryptor(),
-                                                    CryptoStreamMode.Write);
-
-                int bufferLen = 4096;
-                byte[] buffer = new byte[bufferLen];
-                int bytesRead;
-
-                do
+                using (FileStream fsIn = new FileStream(fileIn, FileMode.Open,
+                                                  FileAccess.Read))
+                using (FileStream fsOut = new FileStream(fileOut, FileMode.Create,
+                                                   FileAccess.Write))
                 {
-                    bytesRead = fsIn.Read(buffer, 0, bufferLen);
-                    cs.Write(buffer, 0, bytesRead);
-                } while (bytesRead != 0);
+                    PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
+                                                        Salt);
 
-                cs.Close();
-                fsIn.Close();
+                    Rijndael alg = Rijndael.Create();
+                    alg.Padding = PaddingMode.Zeros;
+                    alg.Key = pdb.GetBytes(32);
+                    alg.IV = pdb.GetBytes(16);
+                    CryptoStream cs = new CryptoStream(fsOut,
+                                                        alg.CreateEncryptor(),
+                                                        CryptoStreamMode.Write);
+
+                    int bufferLen = 4096;
+                    byte[] buffer = new byte[bufferLen];
+                    int bytesRead;
+
+                    do
+                    {
+                        bytesRead = fsIn.Read(buffer, 0, bufferLen);
+                        cs.Write(buffer, 0, bytesRead);
+                    } while (bytesRead != 0);
+
+                    cs.Close();
+                    fsIn.Close();
+                }
             } // Encrypt
 
             internal void Encrypt(byte[] Data, string fileOut,
                                   string Password)
             {
-                FileStream fsOut = new FileStream(fileOut, FileMode.Create,
-                                                   FileAccess.Write);
+                using (FileStream fsOut = new FileStream(fileOut, FileMode.Create,
+                                                   FileAccess.Write))
+                {
+                    PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
+                                                        Salt);
 
-                PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
-                                                    Salt);
+                    Rijndael alg = Rijndael.Create();
+                    alg.Padding = PaddingMode.Zeros;
+                    alg.Key = pdb.GetBytes(32);
+                    alg.IV = pdb.GetBytes(16);
+                    CryptoStream cs = new CryptoStream(fsOut,
+                                                        alg.CreateEncryptor(),
+                                                        CryptoStreamMode.Write);
 
-                Rijndael alg = Rijndael.Create();
-                alg.Padding = PaddingMode.Zeros;
-                alg.Key = pdb.GetBytes(32);
-                alg.IV = pdb.GetBytes(16);
-                CryptoStream cs = new CryptoStream(fsOut,
-                                                    alg.CreateEncryptor(),
-                                                    CryptoStreamMode.Write);
-
-                cs.Write(Data, 0, Data.Length);
-                cs.Flush();
-                cs.Close();
+                    cs.Write(Data, 0, Data.Length);
+                    cs.Flush();
+                    cs.Close();
+                }
             } // Encrypt
 
             internal byte[] Decrypt(byte[] cipherData, byte[] Key, byte[] IV)
@@ -423,28 +425,29 @@ namespace Tordarix.DetectorTools.Resources
             {
                 try
                 {
-                    FileStream fsIn = new FileStream(fileIn, FileMode.Open,
-                                                      FileAccess.Read);
-                    FileStream fsOut = new FileStream(fileOut, FileMode.Create,
-                                                       FileAccess.Write);
+                    using (FileStream fsIn = new FileStream(fileIn, FileMode.Open,
+                                                      FileAccess.Read))
+                    using (FileStream fsOut = new FileStream(fileOut, FileMode.Create,
+                                                       FileAccess.Write))
+                    {
+                        PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
+                                                            Salt);
+                        Rijndael alg = Rijndael.Create();
+                        alg.Padding = PaddingMode.Zeros;
+                        alg.Key = pdb.GetBytes(32);
+                        alg.IV = pdb.GetBytes(16);
 
-                    PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
-                                                        Salt);
-                    Rijndael alg = Rijndael.Create();
-                    alg.Padding = PaddingMode.Zeros;
-                    alg.Key = pdb.GetBytes(32);
-                    alg.IV = pdb.GetBytes(16);
+                        CryptoStream cs = new CryptoStream(fsOut,
+                                                alg.CreateDecryptor(),
+                                                CryptoStreamMode.Write);
 
-                    CryptoStream cs = new CryptoStream(fsOut,
-                                            alg.CreateDecryptor(),
-                                            CryptoStreamMode.Write);
+                        byte[] buffer = new byte[fsIn.Length];
 
-                    byte[] buffer = new byte[fsIn.Length];
-
-                    fsIn.Read(buffer, 0, buffer.Length);
-                    cs.Write(buffer, 0, buffer.Length);
-                    cs.Close();
-                    fsIn.Close();
+                        fsIn.Read(buffer, 0, buffer.Length);
+                        cs.Write(buffer, 0, buffer.Length);
+                        cs.Close();
+                        fsIn.Close();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -459,22 +462,23 @@ namespace Tordarix.DetectorTools.Resources
             {
                 try
                 {
-                    FileStream fs = new FileStream(fileIn, FileMode.Open,
-                                                      FileAccess.Read);
+                    using (FileStream fs = new FileStream(fileIn, FileMode.Open,
+                                                      FileAccess.Read))
+                    {
+                        PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
+                                                            Salt);
+                        Rijndael alg = Rijndael.Create();
+                        alg.Padding = PaddingMode.Zeros;
+                        alg.Key = pdb.GetBytes(32);
+                        alg.IV = pdb.GetBytes(16);
+                        CryptoStream cs = new CryptoStream(
+                                                fs, alg.CreateDecryptor(),
+                                                CryptoStreamMode.Read);
 
-                    PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
-                                                        Salt);
-                    Rijndael alg = Rijndael.Create();
-                    alg.Padding = PaddingMode.Zeros;
-                    alg.Key = pdb.GetBytes(32);
-                    alg.IV = pdb.GetBytes(16);
-                    CryptoStream cs = new CryptoStream(
-                                            fs, alg.CreateDecryptor(),
-                                            CryptoStreamMode.Read);
-
-                    int bytes = cs.Read(bytesOut, 0, maxBytes);
-                    cs.Close();
-                    return bytes;
+                        int bytes = cs.Read(bytesOut, 0, maxBytes);
+                        cs.Close();
+                        return bytes;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -492,23 +496,24 @@ namespace Tordarix.DetectorTools.Resources
                 byte[] returnBytes = new byte[0];
                 try
                 {
-                    FileStream fs = new FileStream(fileIn, FileMode.Open,
-                                                      FileAccess.Read);
+                    using (FileStream fs = new FileStream(fileIn, FileMode.Open,
+                                                      FileAccess.Read))
+                    {
+                        PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
+                                                            Salt);
+                        Rijndael alg = Rijndael.Create();
+                        alg.Padding = PaddingMode.Zeros;
+                        alg.Key = pdb.GetBytes(32);
+                        alg.IV = pdb.GetBytes(16);
+                        CryptoStream cs = new CryptoStream(
+                                                fs, alg.CreateDecryptor(),
+                                                CryptoStreamMode.Read);
 
-                    PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password,
-                                                        Salt);
-                    Rijndael alg = Rijndael.Create();
-                    alg.Padding = PaddingMode.Zeros;
-                    alg.Key = pdb.GetBytes(32);
-                    alg.IV = pdb.GetBytes(16);
-                    CryptoStream cs = new CryptoStream(
-                                            fs, alg.CreateDecryptor(),
-                                            CryptoStreamMode.Read);
-
-                    returnBytes = new byte[fs.Length];
-                    cs.Read(returnBytes, 0, returnBytes.Length);
-                    cs.Close();
-                    return returnBytes;
+                        returnBytes = new byte[fs.Length];
+                        cs.Read(returnBytes, 0, returnBytes.Length);
+                        cs.Close();
+                        return returnBytes;
+                    }
                 }
                 catch (Exception e)
                 {
