@@ -37,6 +37,9 @@ namespace Tordarix.DriverInstall
 
         private static string m_strExecFile;
 
+        // Set once the constructor has written every file; Run installs nothing without it.
+        private bool m_blnUnpacked;
+
         #endregion
 
         #region <<< PROPERTIES >>>
@@ -217,6 +220,8 @@ namespace Tordarix.DriverInstall
                 File.WriteAllBytes(Path.Combine(strSubDir, "winusbcoinstaller2.dll"), Tordarix.DriverInstall.Properties.Resources.amd64_winusbcoinstaller2);
                 File.WriteAllBytes(Path.Combine(strSubDir, "WUDFUpdate_01009.dll"), Tordarix.DriverInstall.Properties.Resources.amd64_WUDFUpdate_01009);
                 #endregion
+
+                m_blnUnpacked = true;
             }
             catch (Exception e)
             {
@@ -232,6 +237,10 @@ namespace Tordarix.DriverInstall
         public void Run(int InstallType)
         {
             string strInfFile = string.Empty;
+
+            // A failed unpack is in the error log; a package would install without its files.
+            if (!m_blnUnpacked && InstallType == (int)INSTALL_TYPE.INSTALL)
+                return;
 
             // Each package is built as InstallDirectory\<name>\<name>.inf, matching the layout the
             // constructor writes.
