@@ -143,11 +143,11 @@ namespace Tordarix.BulkUSB
             // ModuleId is narrowed to a byte, so an id above 255 would be sent truncated.
             API.boot_get_version(devPtr, (byte)module, ref info);
 
-            // Zero revision and build are both replaced by 0xFFFFFFFE, the value GetVersion puts
+            // Zero revision and build are both replaced by NOT_REPORTED, the value GetVersion puts
             // in those fields. If either is non-zero, both are kept as reported.
             if ((info.revision == 0u) && (info.build == 0u))
             {
-                return new VersionInfo(info.major, info.minor, 0xFFFFFFFE, 0xFFFFFFFE);
+                return new VersionInfo(info.major, info.minor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
             }
             else
             {
@@ -350,7 +350,7 @@ namespace Tordarix.BulkUSB
                     // (BOOT_ENTER_TESTMODE) sent and acknowledged within the 1000 timeout, and the
                     // 100 ms pause follows the ack. Without an ack, false is returned and flash is
                     // not touched.
-                    if (API.bulk_device_write(devPtr, new byte[] {0x08}, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
@@ -460,7 +460,7 @@ namespace Tordarix.BulkUSB
                 case ModuleId.XMEGA_ANTENNA_FRONT:
                 case ModuleId.XMEGA_ANTENNA_REAR:
                     // This requires the same 0x08 command and ack as Backup before erasing.
-                    if (API.bulk_device_write(devPtr, new byte[] { 0x08 }, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
@@ -579,10 +579,10 @@ namespace Tordarix.BulkUSB
                     // The 16-bit little-endian major is shifted down a byte when above 0xFF, so
                     // bytes 03 00 and 00 03 both give 3. Minor is the next little-endian 16-bit
                     // value, so bytes 05 00 give 5.
-                    rmajor = (UInt16)BitConverter.ToUInt16(rev, 0);
-                    if (rmajor > 0xFF) rmajor = (UInt16)(rmajor >> 8);
-                    rminor = (UInt16)BitConverter.ToUInt16(rev, 2);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    rmajor = BitConverter.ToUInt16(rev, 0);
+                    if (rmajor > 0xFF) rmajor = rmajor >> 8;
+                    rminor = BitConverter.ToUInt16(rev, 2);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
 
@@ -592,10 +592,10 @@ namespace Tordarix.BulkUSB
                     // This uses the same decoding as the old-bootloader branch, read at
                     // 0x08000200.
                     API.boot_read(devPtr, LASER_SHIFTER_BOOT_VERSION, rev, 4);
-                    rmajor = (UInt16)BitConverter.ToUInt16(rev, 0);
-                    if (rmajor > 0xFF) rmajor = (UInt16)(rmajor >> 8);
-                    rminor = (UInt16)BitConverter.ToUInt16(rev, 2);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    rmajor = BitConverter.ToUInt16(rev, 0);
+                    if (rmajor > 0xFF) rmajor = rmajor >> 8;
+                    rminor = BitConverter.ToUInt16(rev, 2);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
 
@@ -605,10 +605,10 @@ namespace Tordarix.BulkUSB
                     // WIFI_BOOT_VERSION is the same address as the laser shifter boot version, and
                     // the decoding is the same.
                     API.boot_read(devPtr, WIFI_BOOT_VERSION, rev, 4);
-                    rmajor = (UInt16)BitConverter.ToUInt16(rev, 0);
-                    if (rmajor > 0xFF) rmajor = (UInt16)(rmajor >> 8);
-                    rminor = (UInt16)BitConverter.ToUInt16(rev, 2);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    rmajor = BitConverter.ToUInt16(rev, 0);
+                    if (rmajor > 0xFF) rmajor = rmajor >> 8;
+                    rminor = BitConverter.ToUInt16(rev, 2);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -649,7 +649,7 @@ namespace Tordarix.BulkUSB
                         rmajor = 0xFFFFFFFF;
                         rminor = 0xFFFFFFFF;
                     }
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -681,7 +681,7 @@ namespace Tordarix.BulkUSB
                         rmajor = 0xFFFFFFFF;
                         rminor = 0xFFFFFFFF;
                     }
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -729,7 +729,7 @@ namespace Tordarix.BulkUSB
                         rmajor = 0xFFFFFFFF;
                         rminor = 0xFFFFFFFF;
                     }
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -762,7 +762,7 @@ namespace Tordarix.BulkUSB
                         rmajor = 0xFFFFFFFF;
                         rminor = 0xFFFFFFFF;
                     }
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -771,10 +771,10 @@ namespace Tordarix.BulkUSB
                 case ModuleId.XMEGA_ANTENNA_BOOT:
                     // This decodes like the old-bootloader branch, read at 0x101E8.
                     API.boot_read(devPtr, XMEGA_BOOT_VERSION, rev, 4);
-                    rmajor = (UInt16)BitConverter.ToUInt16(rev, 0);
-                    if (rmajor > 0xFF) rmajor = (UInt16)(rmajor >> 8);
-                    rminor = (UInt16)BitConverter.ToUInt16(rev, 2);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    rmajor = BitConverter.ToUInt16(rev, 0);
+                    if (rmajor > 0xFF) rmajor = rmajor >> 8;
+                    rminor = BitConverter.ToUInt16(rev, 2);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -787,14 +787,14 @@ namespace Tordarix.BulkUSB
                     API.xflash_read(devPtr, 0x180000, rev, 4, false);
                     rmajor = (UInt16)(rev[0] << 8 | rev[1]);
                     rminor = (UInt16)(rev[2] << 8 | rev[3]);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 case ModuleId.WIFI_XFLASH:
                     // Two little-endian 32-bit fields at 0xFF0 are kept whole.
                     API.xflash_read(devPtr, 0xFF0, rev, 8, false);
                     rmajor = BitConverter.ToUInt32(rev, 0);
                     rminor = BitConverter.ToUInt32(rev, 4);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -817,7 +817,7 @@ namespace Tordarix.BulkUSB
                     API.flash_read(devPtr, PA60_VERSION, rev, 4, false);
                     rmajor = (UInt16)(rev[0] << 8 | rev[1]);
                     rminor = (UInt16)(rev[2] << 8 | rev[3]);
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 // PA60 Boot
                 case ModuleId.RECEIVER_BOOT:
@@ -831,7 +831,7 @@ namespace Tordarix.BulkUSB
                         rminor = (UInt16)(rev[2] << 8 | rev[3]);
                     }
 
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -850,7 +850,7 @@ namespace Tordarix.BulkUSB
                     info = new API.flash_info();
                     // These modules need the 0x08 command acknowledged first; without the ack,
                     // major and minor are 0xFFFFFFFF.
-                    if (API.bulk_device_write(devPtr, new byte[] { 0x08 }, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
@@ -882,7 +882,7 @@ namespace Tordarix.BulkUSB
                         rmajor = 0xFFFFFFFF;
                         rminor = 0xFFFFFFFF;
                     }
-                    version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
                 
@@ -892,15 +892,15 @@ namespace Tordarix.BulkUSB
                 case ModuleId.XMEGA_ANTENNA_BOOT_REAR:
                     // If the 0x08 command is not acknowledged, version stays null and null is
                     // returned, unlike the other branches.
-                    if (API.bulk_device_write(devPtr, new byte[] { 0x08 }, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
                         API.boot_read(devPtr, XMEGA_BOOT_VERSION, rev, 4);
-                        rmajor = (UInt16)BitConverter.ToUInt16(rev, 0);
-                        if (rmajor > 0xFF) rmajor = (UInt16)(rmajor >> 8);
-                        rminor = (UInt16)BitConverter.ToUInt16(rev, 2);
-                        version = new VersionInfo(rmajor, rminor, 0xFFFFFFFE, 0xFFFFFFFE);
+                        rmajor = BitConverter.ToUInt16(rev, 0);
+                        if (rmajor > 0xFF) rmajor = rmajor >> 8;
+                        rminor = BitConverter.ToUInt16(rev, 2);
+                        version = new VersionInfo(rmajor, rminor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     }
                     break;
                 #endregion
@@ -909,10 +909,10 @@ namespace Tordarix.BulkUSB
                 case ModuleId.AUDIO_FLASH:
                 case ModuleId.DSP_FLASH:
                     // Revision and build from the device are discarded and replaced with
-                    // 0xFFFFFFFE.
+                    // NOT_REPORTED.
                     version = BootGetVersion(module);
 
-                    version = new VersionInfo(version.Major, version.Minor, 0xFFFFFFFE, 0xFFFFFFFE);
+                    version = new VersionInfo(version.Major, version.Minor, VersionInfo.NOT_REPORTED, VersionInfo.NOT_REPORTED);
                     break;
                 #endregion
 
@@ -996,7 +996,7 @@ namespace Tordarix.BulkUSB
                 case ModuleId.XMEGA_ANTENNA_FRONT:
                 case ModuleId.XMEGA_ANTENNA_REAR:
                     // This requires the same 0x08 command and ack as Backup before loading.
-                    if (API.bulk_device_write(devPtr, new byte[] { 0x08 }, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
@@ -1116,7 +1116,7 @@ namespace Tordarix.BulkUSB
                     return API.flash_read(devPtr, address, data, length, true);
                 case ModuleId.XMEGA_ANTENNA_FRONT:
                 case ModuleId.XMEGA_ANTENNA_REAR:
-                    if (API.bulk_device_write(devPtr, new byte[] { 0x08 }, 1)
+                    if (API.bulk_device_write(devPtr, new byte[] { BOOT_ENTER_TESTMODE }, 1)
                         && API.bulk_device_get_ack(devPtr, 1000))
                     {
                         Thread.Sleep(100);
@@ -1376,11 +1376,11 @@ namespace Tordarix.BulkUSB
                     // jump 393216 bytes and the count restarts. From 0 and 131072, after 16384
                     // steps they sit at 131072 and 393216, and the jump moves them to 524288 and
                     // 786432.
-                    uint group = MAIN_BASE_ADDRESS;
+                    uint group = 0x4000;
                     long seek0 = fs.Position;
                     // The record area starts 131072 bytes past the pointer table, which is 16384
                     // pointers of 8 bytes.
-                    long seek1 = (seek0 + 131072);
+                    long seek1 = seek0 + GPSFLASH_RECORD_SECTOR_SIZE;
                     // Reading stops once the record cursor reaches the end of the backup file. A
                     // file no longer than 131072 bytes yields an empty array and still returns
                     // true.
@@ -1394,10 +1394,9 @@ namespace Tordarix.BulkUSB
 
                         // A pointer of eight zero bytes is skipped.
                         bool skip = true;
-                        int dummyVar;
-                        for (dummyVar = 0; dummyVar < GPSFLASH_RECORD_SIZE_POINTER; ++dummyVar)
+                        for (int i = 0; i < GPSFLASH_RECORD_SIZE_POINTER; ++i)
                         {
-                            if (offset[dummyVar] != 0)
+                            if (offset[i] != 0)
                             {
                                 skip = false;
                                 break;
@@ -1427,7 +1426,7 @@ namespace Tordarix.BulkUSB
                             seek0 += 393216;
                             seek1 += 393216;
 
-                            group = MAIN_BASE_ADDRESS;
+                            group = 0x4000;
                         }
                         else
                         {
@@ -1474,9 +1473,9 @@ namespace Tordarix.BulkUSB
                     // 8 bytes and both cursors advance 8 per step. From 0 and 131072, after 16384
                     // steps they reach 131072 and 262144, and the 262144 jump takes them to 393216
                     // and 524288.
-                    uint group = MAIN_BASE_ADDRESS;
+                    uint group = 0x4000;
                     long seek0 = fs.Position;
-                    long seek1 = (seek0 + 131072);
+                    long seek1 = seek0 + GPSFLASH_RECORD_SECTOR_SIZE;
                     while (seek1 < fs.Length)
                     {
                         fs.Position = seek0;
@@ -1515,7 +1514,7 @@ namespace Tordarix.BulkUSB
                             seek0 += 262144;
                             seek1 += 262144;
 
-                            group = MAIN_BASE_ADDRESS;
+                            group = 0x4000;
                         }
                         else
                         {
@@ -1587,9 +1586,9 @@ namespace Tordarix.BulkUSB
                 {
                     // This uses the same layout and cursor arithmetic as ReadDefender, applied to
                     // the database 2 backup.
-                    uint group = MAIN_BASE_ADDRESS;
+                    uint group = 0x4000;
                     long seek0 = fs.Position;
-                    long seek1 = (seek0 + 131072);
+                    long seek1 = seek0 + GPSFLASH_RECORD_SECTOR_SIZE;
                     while (seek1 < fs.Length)
                     {
                         fs.Position = seek0;
@@ -1626,7 +1625,7 @@ namespace Tordarix.BulkUSB
                             seek0 += 262144;
                             seek1 += 262144;
 
-                            group = MAIN_BASE_ADDRESS;
+                            group = 0x4000;
                         }
                         else
                         {
@@ -1742,10 +1741,10 @@ namespace Tordarix.BulkUSB
             uint pref_support_pointer = 0;
             uint pref_support_count = 0;
 
-            if (!API.eeprom_read_dword(devPtr, 0x18, ref pref_support_pointer))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_PREF_SUPPORT_POINTER_OFFSET, ref pref_support_pointer))
                 throw new Exception("Failed to read preference support pointer");
 
-            if (!API.eeprom_read_dword(devPtr, 0x14, ref pref_support_count))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_PREF_SUPPORT_COUNT_OFFSET, ref pref_support_count))
                 throw new Exception("Failed to read preference support count");
 
             // The layout choice uses the major version that BootGetVersion reports for the EEPROM
@@ -1762,13 +1761,13 @@ namespace Tordarix.BulkUSB
             if (version.Major == 0)
             {
                 // Version 0 entries are 12 bytes: id, then the dword stored as Default, then mask.
-                byte[] data = new byte[GPSFLASH_RECORD_SIZE_POINTER+4];
+                byte[] data = new byte[12];
                 for (int i = 0; i < pref_support_count; ++i)
                 {
-                    if (!API.flash_read(devPtr, pref_support_pointer, data, GPSFLASH_RECORD_SIZE_POINTER+4, false))
+                    if (!API.flash_read(devPtr, pref_support_pointer, data, 12, false))
                         throw new Exception("Failed to read from device flash");
 
-                    pref_support_pointer += GPSFLASH_RECORD_SIZE_POINTER+4;
+                    pref_support_pointer += 12;
 
                     uint id = BitConverter.ToUInt32(data, 0);
                     uint offset = BitConverter.ToUInt32(data, 4);
@@ -1845,9 +1844,7 @@ namespace Tordarix.BulkUSB
                     uint def = BitConverter.ToUInt32(data, 12);
                     uint mask = BitConverter.ToUInt32(data, 16);
 
-                    // EEPROM_PREF_SUPPORT_COUNT_OFFSET is used here only for its value 0x14, the
-                    // byte position of the option type within the entry.
-                    uint option = BitConverter.ToUInt32(data, EEPROM_PREF_SUPPORT_COUNT_OFFSET);
+                    uint option = BitConverter.ToUInt32(data, 20);
 
                     // Entries with an all-ones address or function id, or a zero mask, are left
                     // out.
@@ -1859,7 +1856,7 @@ namespace Tordarix.BulkUSB
                         pref.Mask = mask;
                         // The stored address is absolute. Subtracting 0x14000000 gives the EEPROM
                         // offset, so 0x14000030 becomes 0x30.
-                        pref.Offset = offset - 0x14000000;
+                        pref.Offset = offset - EEPROM_BASE_ADDRESS;
                         pref.Id = (int)id;
                         pref.OptionType = (int)option;
 
@@ -1890,10 +1887,10 @@ namespace Tordarix.BulkUSB
             else if (version.Major == 3)
             {
                 // Version 3 entries are 28 bytes, and the cursor advances by the same 28.
-                byte[] data = new byte[EEPROM_ERROR_SUPPORT_COUNT_OFFSET];
+                byte[] data = new byte[28];
                 for (int i = 0; i < pref_support_count; ++i)
                 {
-                    if (!API.flash_read(devPtr, pref_support_pointer, data, EEPROM_ERROR_SUPPORT_COUNT_OFFSET, false))
+                    if (!API.flash_read(devPtr, pref_support_pointer, data, 28, false))
                         throw new Exception("Failed to read from device flash");
 
                     pref_support_pointer += 28;
@@ -1962,17 +1959,17 @@ namespace Tordarix.BulkUSB
             if (!API.eeprom_read_dword(devPtr, 0x00, ref version))
                 throw new Exception("Failed to read eeprom version");
             // The layout version is the upper 16 bits of the dword at 0, so 0x00021234 gives 2.
-            version = version >> GPSFLASH_RECORD_SIZE_USER;
+            version = version >> 16;
 
-            if (!API.eeprom_read_dword(devPtr, 0x20, ref error_pointer))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_ERROR_SUPPORT_POINTER_OFFSET, ref error_pointer))
                 throw new Exception("Failed to read error support pointer");
 
-            if (!API.eeprom_read_dword(devPtr, 0x1C, ref error_count))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_ERROR_SUPPORT_COUNT_OFFSET, ref error_count))
                 throw new Exception("Failed to read error support count");
 
             // The preference count is needed because, before layout 2, the counters sit after 4
             // bytes per preference.
-            if (!API.eeprom_read_dword(devPtr, 0x14, ref preference_count))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_PREF_SUPPORT_COUNT_OFFSET, ref preference_count))
                 throw new Exception("Failed to read preference support count");
 
             // Error codes are read through flash_read with EEPROM mode off; the mode is re-entered
@@ -2045,15 +2042,15 @@ namespace Tordarix.BulkUSB
             if (!API.eeprom_read_dword(devPtr, 0x00, ref version))
                 throw new Exception("Failed to read eeprom version");
             // The layout version is the upper 16 bits of the dword at 0, as in GetErrors.
-            version = version >> GPSFLASH_RECORD_SIZE_USER;
+            version = version >> 16;
 
-            if (!API.eeprom_read_dword(devPtr, 0x20, ref supported_errors_pointer))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_ERROR_SUPPORT_POINTER_OFFSET, ref supported_errors_pointer))
                 throw new Exception("Failed to read error support pointer");
 
-            if (!API.eeprom_read_dword(devPtr, 0x1C, ref supported_errors_count))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_ERROR_SUPPORT_COUNT_OFFSET, ref supported_errors_count))
                 throw new Exception("Failed to read error support count");
 
-            if (!API.eeprom_read_dword(devPtr, 0x14, ref supported_prefs_count))
+            if (!API.eeprom_read_dword(devPtr, EEPROM_PREF_SUPPORT_COUNT_OFFSET, ref supported_prefs_count))
                 throw new Exception("Failed to read preference support count");
 
             uint counts;
@@ -2087,7 +2084,7 @@ namespace Tordarix.BulkUSB
             // false.
             API.flash_info info = new API.flash_info();
             API.flash_data_header header = new API.flash_data_header();
-            header.header = 0xCAFEDEDE;
+            header.header = API.FLASH_DATA_HEADER;
 
             switch (fileExt)
             {
@@ -2266,15 +2263,10 @@ namespace Tordarix.BulkUSB
 
         // GPS flash record sizes
         const int GPSFLASH_RECORD_SIZE_POINTER = 8;
-        /// <summary>
-        /// This is also the shift count 16 that extracts the EEPROM layout version in GetErrors and
-        /// ClearErrors, so changing it changes that decoding.
-        /// </summary>
         const int GPSFLASH_RECORD_SIZE_USER = 16;
         const int GPSFLASH_RECORD_SIZE_DATABASE = 8;
         /// <summary>
-        /// 131072 = 16384 × 8, the size of one block's pointer table; the record readers add the
-        /// same figure as a literal.
+        /// 131072 = 16384 × 8, the size of one block's pointer table.
         /// </summary>
         const int GPSFLASH_RECORD_SECTOR_SIZE = 131072;
         
@@ -2301,9 +2293,6 @@ namespace Tordarix.BulkUSB
         const uint BOOTLOADER_VERSION = 0x200;
         const uint PA60_BOOT_VERSION = 0xF000;
         const uint XMEGA_BOOT_VERSION = 0x101E8;
-        /// <summary>
-        /// The record readers also use 0x4000 = 16384 as the per-block record countdown.
-        /// </summary>
         const uint MAIN_BASE_ADDRESS = 0x4000;
         
         // Wifi versions
@@ -2318,9 +2307,6 @@ namespace Tordarix.BulkUSB
         // EEPROM Offsets
         const int EEPROM_PREF_SUPPORT_COUNT_OFFSET = 0x14;
         const int EEPROM_PREF_SUPPORT_POINTER_OFFSET = 0x18;
-        /// <summary>
-        /// This also serves as 28, the read length of a version 3 preference entry.
-        /// </summary>
         const int EEPROM_ERROR_SUPPORT_COUNT_OFFSET = 0x1C;
         const int EEPROM_ERROR_SUPPORT_POINTER_OFFSET = 0x20;
         
@@ -2333,9 +2319,6 @@ namespace Tordarix.BulkUSB
         /// From layout 2 on, error counters start here regardless of the preference count.
         /// </summary>
         const int EEPROM_PREFERENCES_OFFSET_V2 = 0x000000C0;
-        /// <summary>
-        /// This equals the base subtracted from version 1/2 preference addresses.
-        /// </summary>
         const int EEPROM_BASE_ADDRESS = 0x14000000;
 
         // Opcode for entering uboot for XMEGA devices
