@@ -90,9 +90,9 @@ namespace Tordarix.BulkUSB
         /// </summary>
         private const int LINK_TIMEOUT = 15000;
         /// <summary>
-        /// Used as a 20 ms poll interval by the link thread, not as a retry count.
+        /// Poll interval of the link thread, in milliseconds.
         /// </summary>
-        private const int RETRY_LIMIT = 20;
+        private const int POLL_INTERVAL = 20;
         private const int WINDOW_SIZE = 4;
 
         [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -103,8 +103,8 @@ namespace Tordarix.BulkUSB
             dev = device;
 
             // Create our channels
-            channels[2] = new Bluetooth.BcspChannel(); // BCCMD service
-            channels[12] = new Bluetooth.BcspChannel(); // DFU service
+            channels[BCCMD.CHANNEL] = new Bluetooth.BcspChannel(); // BCCMD service
+            channels[DFU.CHANNEL] = new Bluetooth.BcspChannel(); // DFU service
 
             // Create events
             closeEvent = new ManualResetEvent(false);
@@ -146,8 +146,8 @@ namespace Tordarix.BulkUSB
             }
 
             // Reset the channels to a sane initial state
-            channels[2].Reset();
-            channels[12].Reset();
+            channels[BCCMD.CHANNEL].Reset();
+            channels[DFU.CHANNEL].Reset();
 
             thread = new Thread(new ParameterizedThreadStart(ThreadRun));
             thread.Start();
@@ -240,8 +240,8 @@ namespace Tordarix.BulkUSB
         {
             UInt32 uMajorVersion = 0;
             UInt32 uMinorVersion = 0;
-            UInt32 uBuildNumber = 0xFFFFFFFE;
-            UInt32 uCurrentBuildId = 0xFFFFFFFE;
+            UInt32 uBuildNumber = VersionInfo.NOT_REPORTED;
+            UInt32 uCurrentBuildId = VersionInfo.NOT_REPORTED;
 
             if (Open(57600))
             {
@@ -1191,9 +1191,9 @@ namespace Tordarix.BulkUSB
             start = 0;
 
             // Loop until done
-            while (!closeEvent.WaitOne(RETRY_LIMIT))
+            while (!closeEvent.WaitOne(POLL_INTERVAL))
             {
-                int len = UartRead(packet, RETRY_LIMIT);
+                int len = UartRead(packet, POLL_INTERVAL);
                 if (len > 0)
                 {
                     HandleBCSPPacket(packet, len);
@@ -1470,19 +1470,19 @@ namespace Tordarix.BulkUSB
         private bool BccmdGetRequest(UInt16 varid, byte[] request, out byte[] response)
         {
             bool ret;
-            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(0, varid, request);
+            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(BCCMD.GETREQ, varid, request);
 
             // Send the request
-            BcspSendReliable(2, bccmd.ToByteArray());
+            BcspSendReliable(BCCMD.CHANNEL, bccmd.ToByteArray());
 
             byte[] packet;
             // Wait for the response
-            if (BcspWaitForResponse(2, out packet))
+            if (BcspWaitForResponse(BCCMD.CHANNEL, out packet))
             {
                 Bluetooth.BCCMD response_packet = Bluetooth.BCCMD.Parse(packet);
 
                 // Is it a valid Response packet?
-                if (response_packet != null && response_packet.Type == 1)
+                if (response_packet != null && response_packet.Type == BCCMD.GETRESP)
                 {
                     switch (response_packet.Status)
                     {
@@ -1551,10 +1551,10 @@ namespace Tordarix.BulkUSB
 
         private bool BccmdSetRequestNoResponse(UInt16 varid, byte[] request)
         {
-            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(2, varid, request);
+            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(BCCMD.SETREQ, varid, request);
 
             // Send the request
-            return(BcspSendReliable(2, bccmd.ToByteArray()));
+            return(BcspSendReliable(BCCMD.CHANNEL, bccmd.ToByteArray()));
 
         }
 
@@ -1564,19 +1564,19 @@ namespace Tordarix.BulkUSB
         /// </summary>
         private bool BccmdSetRequest(UInt16 varid, byte[] request)
         {
-            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(2, varid, request);
+            Bluetooth.BCCMD bccmd = new Bluetooth.BCCMD(BCCMD.SETREQ, varid, request);
 
             // Send the request
-            BcspSendReliable(2, bccmd.ToByteArray());
+            BcspSendReliable(BCCMD.CHANNEL, bccmd.ToByteArray());
 
             byte[] packet;
             // Wait for the response
-            if (BcspWaitForResponse(2, out packet))
+            if (BcspWaitForResponse(BCCMD.CHANNEL, out packet))
             {
                 Bluetooth.BCCMD response_packet = Bluetooth.BCCMD.Parse(packet);
 
                 // Is it a valid Response packet?
-                if (response_packet != null && response_packet.Type == 1)
+                if (response_packet != null && response_packet.Type == BCCMD.GETRESP)
                 {
                     switch (response_packet.Status)
                     {
@@ -1621,7 +1621,7 @@ namespace Tordarix.BulkUSB
 
         private bool DfuRequestNoResponse(byte[] request)
         {
-            return BcspSendReliable(12, request);
+            return BcspSendReliable(DFU.CHANNEL, request);
         }
 
         /// <summary>
@@ -1635,11 +1635,11 @@ namespace Tordarix.BulkUSB
             response = null;
 
             // Send the request
-            BcspSendReliable(12, request);
+            BcspSendReliable(DFU.CHANNEL, request);
 
             byte[] packet;
             // Wait for the response
-            if (BcspWaitForResponse(12, out packet))
+            if (BcspWaitForResponse(DFU.CHANNEL, out packet))
             {
                 if (packet.Length >= 4)
                 {
