@@ -142,18 +142,18 @@ namespace Tordarix.Bluetooth
         public BluetoothAddress(byte[] addrBytes)
         {
             NLap = (uint)(
-                (uint)((uint)addrBytes[2]) |
-                (uint)((uint)(addrBytes[3]) << 8) |
-                (uint)((uint)(addrBytes[0]) << 16) |
-                (uint)((uint)(addrBytes[1]) << 24));
+                addrBytes[2] |
+                (addrBytes[3] << 8) |
+                (addrBytes[0] << 16) |
+                (addrBytes[1] << 24));
 
             NUap = (ushort)(
-                (ushort)addrBytes[4] |
-                (ushort)(addrBytes[5] << 8));
+                addrBytes[4] |
+                (addrBytes[5] << 8));
 
             NNap = (ushort)(
-                (ushort)addrBytes[6] |
-                (ushort)(addrBytes[7] << 8));
+                addrBytes[6] |
+                (addrBytes[7] << 8));
         }
 
         /// <summary>
@@ -163,18 +163,18 @@ namespace Tordarix.Bluetooth
         {
             byte[] addrBytes = new byte[8];
 
-            byte[] clap = BitConverter.GetBytes(NNap);
+            byte[] cnap = BitConverter.GetBytes(NNap);
             byte[] cuap = BitConverter.GetBytes(NUap);
-            byte[] cnap = BitConverter.GetBytes(NLap);
+            byte[] clap = BitConverter.GetBytes(NLap);
 
-            addrBytes[0] = cnap[2];
-            addrBytes[1] = cnap[3];
-            addrBytes[2] = cnap[0];
-            addrBytes[3] = cnap[1];
+            addrBytes[0] = clap[2];
+            addrBytes[1] = clap[3];
+            addrBytes[2] = clap[0];
+            addrBytes[3] = clap[1];
             addrBytes[4] = cuap[0];
             addrBytes[5] = cuap[1];
-            addrBytes[6] = clap[0];
-            addrBytes[7] = clap[1];
+            addrBytes[6] = cnap[0];
+            addrBytes[7] = cnap[1];
             return addrBytes;
         }
     }
