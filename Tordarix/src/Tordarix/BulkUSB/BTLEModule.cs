@@ -123,13 +123,13 @@ namespace Tordarix.BulkUSB
 
 		/// <summary>
 		/// If the module already answers a ping with a Success status, it is taken as open and no
-		/// baud rate is set. Otherwise the two sync bytes in the local NAK array, not the 0x33
-		/// constant, are sent up to three times. open becomes true as soon as UartWrite reports
-		/// success, and no reply to the sync is read here.
+		/// baud rate is set. Otherwise the two sync bytes 0x55 0x55 are sent up to three times.
+		/// open becomes true as soon as UartWrite reports success, and no reply to the sync is
+		/// read here.
 		/// </summary>
 		public bool Open(uint baudrate = 57600)
 		{
-			byte[] NAK = { 0x55, 0x55 };
+			byte[] sync = { 0x55, 0x55 };
 
 			if (this.WriteCommand(COMMAND_PING, null, 0, 0) && GetCommandStatus() == CommandStatus.Success)
 			{
@@ -146,7 +146,7 @@ namespace Tordarix.BulkUSB
 			//Find the boot client
 			for (int i = 0; i < 3; i++)
 			{
-				if (UartWrite(NAK, 2))
+				if (UartWrite(sync, 2))
 				{
 					open = true;
 					break;
@@ -312,7 +312,7 @@ namespace Tordarix.BulkUSB
 		{
 			uint length = (uint)data.Length;
 
-			if (!BeginDownload((uint)(key), length))
+			if (!BeginDownload(key, length))
 				return false;
 			if (!SendData(data, 0, length))
 				return false;
@@ -336,7 +336,7 @@ namespace Tordarix.BulkUSB
 
 			for (uint i = 0; i < keys[key]; i++)
 			{
-				data[i] = ReadByte((uint)(key + i));
+				data[i] = ReadByte(key + i);
 			}
 
 			return true;
