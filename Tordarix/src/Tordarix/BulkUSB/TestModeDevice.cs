@@ -259,7 +259,7 @@ namespace Tordarix.BulkUSB
         {
             // At most 1024 bytes are requested per call, even if the buffer is larger. The return
             // value is what the API reports.
-            return API.testmode_trace_read(devPtr, data, Math.Min(data.Length, 1024));
+            return API.testmode_trace_read(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public bool TraceInject(Trace.TraceID id, byte [] data)
@@ -298,42 +298,42 @@ namespace Tordarix.BulkUSB
         {
             // Like the other SPI calls below, this passes at most 1024 bytes regardless of the
             // array's length.
-            return API.spi_write_adf4159_reg(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_write_adf4159_reg(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiWriteLMX2430_1(byte[] data)
         {
-            return API.spi_write_lmx2430_1_reg(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_write_lmx2430_1_reg(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiWriteLMX2430_2(byte[] data)
         {
-            return API.spi_write_lmx2430_2_reg(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_write_lmx2430_2_reg(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiWriteDAC084S085(byte[] data)
         {
-            return API.spi_write_dac084s085_reg(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_write_dac084s085_reg(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiAdcRead(byte[] data)
         {
-            return API.spi_adc_read(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_adc_read(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiLoopback(byte[] data)
         {
-            return API.spi_data_loopback(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_data_loopback(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiWrite(byte[] data)
         {
-            return API.spi_data_write(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_data_write(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
 
         public int SpiSchedulerSweep(byte[] data)
         {
-            return API.spi_start_scheduler_sweep(devPtr, data, Math.Min(data.Length, 1024));
+            return API.spi_start_scheduler_sweep(devPtr, data, Math.Min(data.Length, API.MAX_PACKET_DATA));
         }
     }
 }
