@@ -28,7 +28,6 @@ namespace Tordarix.BulkUSB
 			uint[] buf_out = new uint[64];
 			int reply_length = 0;
 			int count = 0;
-			byte[] keys = new byte[] { 0x00, 0x00, 0x00, (byte)25 };
 
 			if (UartWrite(new byte[] { POLL_ALL_DEVICES }, 1))
 			{
