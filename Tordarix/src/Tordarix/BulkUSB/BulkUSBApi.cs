@@ -1,10 +1,3 @@
-using Column = System.Windows.Forms.ColumnHeader;
-using System.Collections.Concurrent;
-using Tordarix;
-using MySql.Data.MySqlClient;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using Tordarix.BulkUSB;
- 
 namespace Tordarix.BulkUSB
 {
     /// <summary>
