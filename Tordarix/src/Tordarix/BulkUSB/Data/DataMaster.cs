@@ -426,10 +426,7 @@ namespace Tordarix.BulkUSB.Data
         /// </summary>
         static bool ConvertToBoolean(string columnValue)
         {
-            string tmp = columnValue;
-            bool ret = false;
-            ret = (tmp == "0" || tmp == "1") ? Convert.ToBoolean(Convert.ToInt32(tmp)) : (tmp == "true" || tmp == "false") ? Convert.ToBoolean(tmp) : false;
-            return ret;
+            return (columnValue == "0" || columnValue == "1") ? Convert.ToBoolean(Convert.ToInt32(columnValue)) : (columnValue == "true" || columnValue == "false") ? Convert.ToBoolean(columnValue) : false;
         }
     }
 }
