@@ -18,7 +18,7 @@ namespace Tordarix.DetectorTools.Resources
     public class IEncryption
     {
         /// <summary>
-        /// This function decrypts a file using Rinjdael (aka 128/256bit AES)
+        /// This function decrypts a file using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="strFile"></param>
         /// <param name="strPass"></param>
@@ -33,7 +33,7 @@ namespace Tordarix.DetectorTools.Resources
         } // DecryptFile
 
         /// <summary>
-        /// This function decrypts a file using Rinjdael (aka 128/256bit AES)
+        /// This function decrypts a file using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="strFile"></param>
         /// <param name="strPass"></param>
@@ -49,7 +49,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function decrypts a file using Rinjdael (aka 128/256bit AES)
+        /// This function decrypts a file using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="strFileIn"></param>
         /// <param name="fileData"></param>
@@ -67,7 +67,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function decrypts a byte array using Rinjdael (aka 128/256bit AES)
+        /// This function decrypts a byte array using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="byteEncData"></param>
         /// <param name="strPass"></param>
@@ -81,7 +81,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function decrypts a string using Rinjdael (aka 128/256bit AES)
+        /// This function decrypts a string using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="strEncText"></param>
         /// <param name="strPass"></param>
@@ -101,7 +101,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function decrypts a byte array using Rinjdael FOR FILES ONLY
+        /// This function decrypts a byte array using Rijndael FOR FILES ONLY
         /// </summary>
         /// <param name="byteEncData"></param>
         /// <param name="strPass"></param>
@@ -131,7 +131,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function encrypts a byte array using Rinjdael (aka 128/256bit AES)
+        /// This function encrypts a byte array using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="byteArr"></param>
         /// <param name="strPassword"></param>
@@ -145,7 +145,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function encrypts a a byte array using Rinjdael 
+        /// This function encrypts a a byte array using Rijndael 
         /// (aka 128/256bit AES)
         /// </summary>
         /// <param name="byteArr"></param>
@@ -161,7 +161,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function encrypts a string using Rinjdael (aka 128/256bit AES)
+        /// This function encrypts a string using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="strText"></param>
         /// <param name="strPassword"></param>
@@ -180,7 +180,7 @@ namespace Tordarix.DetectorTools.Resources
 
 
         /// <summary>
-        /// This function encrypts a byte array using Rinjdael (aka 128/256bit AES)
+        /// This function encrypts a byte array using Rijndael (aka 128/256bit AES)
         /// </summary>
         /// <param name="byteArr"></param>
         /// <param name="strPassword"></param>
