@@ -23,9 +23,9 @@ namespace DetectorTools
                 return;
             this.tbxADDevice.Text = devInfo.Name;
             this.tbxADSN.Text = serialNumber.ToString();
-            this.tbxADSN.Foreground = (Brush)new SolidColorBrush(Colors.Red);
+            this.tbxADSN.Foreground = new SolidColorBrush(Colors.Red);
             if (devInfo.DbRegistered > 0)
-                this.tbxADSN.Foreground = (Brush)new SolidColorBrush(Colors.Green);
+                this.tbxADSN.Foreground = new SolidColorBrush(Colors.Green);
             this.dpMasterVersion.Visibility = Visibility.Collapsed;
             if (devInfo.SupportsMasterVersion)
             {
@@ -33,25 +33,25 @@ namespace DetectorTools
                 if (deviceControllerResult.Succeeded)
                 {
                     VersionInfo result = (VersionInfo)deviceControllerResult.Result;
-                    this.tbxNasterVer.Text = result.Major.ToString() + "." + result.Minor.ToString();
+                    this.tbxMasterVer.Text = result.Major.ToString() + "." + result.Minor.ToString();
                     this.dpMasterVersion.IsEnabled = false;
                     this.dpMasterVersion.Visibility = Visibility.Visible;
                 }
             }
-            bool flag = false;
-            int num = 0;
+            bool hasShifter = false;
+            int shifterModuleNo = 0;
             foreach (Module updateableModule in controller.UpdateableModules)
             {
                 if (updateableModule.ModuleNo == 730 || updateableModule.ModuleNo == 732)
                 {
-                    flag = true;
-                    num = updateableModule.ModuleNo;
+                    hasShifter = true;
+                    shifterModuleNo = updateableModule.ModuleNo;
                 }
             }
             this.dpShifter.Visibility = Visibility.Collapsed;
-            if (flag)
+            if (hasShifter)
             {
-                this.tbxShifter.Text = num == 730 ? "Version 1" : (num == 732 ? "Version 2" : "No Shifter");
+                this.tbxShifter.Text = shifterModuleNo == 730 ? "Version 1" : (shifterModuleNo == 732 ? "Version 2" : "No Shifter");
                 this.dpShifter.Visibility = Visibility.Visible;
             }
             this.ShowDialog();
