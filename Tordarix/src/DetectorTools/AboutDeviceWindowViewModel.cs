@@ -69,7 +69,7 @@ namespace DetectorTools
             }
         }
 
-        public ICommand CloseCommand => (ICommand)this.closeCommand ?? (ICommand)(this.closeCommand = new RelayCommand((Action<object>)(param => this.win.Close()), (Predicate<object>)(param => !this.controller.IsBusy)));
+        public ICommand CloseCommand => this.closeCommand ?? (this.closeCommand = new RelayCommand(param => this.win.Close(), param => !this.controller.IsBusy));
 
         public bool ProgressIndeterminate
         {
@@ -119,6 +119,6 @@ namespace DetectorTools
             }
         }
 
-        private void InvokePropertyChanged(string propertyName) => this.PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(propertyName));
+        private void InvokePropertyChanged(string propertyName) => this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 }

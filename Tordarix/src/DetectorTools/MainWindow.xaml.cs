@@ -22,9 +22,7 @@ namespace DetectorTools
             this.settings = DetectorTools.Properties.Settings.Default;
 
             ApplicationInfo info = new ApplicationInfo(System.Reflection.Assembly.GetExecutingAssembly());
-            string xx = info.Version;
-
-            Title = string.Format("{0} {1}", info.Title, xx);
+            Title = string.Format("{0} {1}", info.Title, info.Version);
 
             if (settings.WindowsMaximized)
             {

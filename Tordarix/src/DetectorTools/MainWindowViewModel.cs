@@ -43,10 +43,10 @@ namespace DetectorTools
             this.win.deviceStatus.Content = connected ? "Connected" : "Not Connected";
         }
 
-        public ICommand AboutDeviceCommand => (ICommand)this.aboutDeviceCommand ?? (ICommand)(this.aboutDeviceCommand = new RelayCommand((Action<object>)(param =>
-            new AboutDeviceWindow(this.controller, this.controller.Info, this.controller.Device?.SerialNumber, this.win.Connected))));
+        public ICommand AboutDeviceCommand => this.aboutDeviceCommand ?? (this.aboutDeviceCommand = new RelayCommand(param =>
+            new AboutDeviceWindow(this.controller, this.controller.Info, this.controller.Device?.SerialNumber, this.win.Connected)));
 
-        public ICommand AboutSupportedDevicesCommand => (ICommand)this.aboutSupportedDevicesCommand ?? (ICommand)(this.aboutSupportedDevicesCommand = new RelayCommand((Action<object>)(param =>
-            new AboutWindow(this.controller) { Owner = this.win }.ShowDialog())));
+        public ICommand AboutSupportedDevicesCommand => this.aboutSupportedDevicesCommand ?? (this.aboutSupportedDevicesCommand = new RelayCommand(param =>
+            new AboutWindow(this.controller) { Owner = this.win }.ShowDialog()));
     }
 }
