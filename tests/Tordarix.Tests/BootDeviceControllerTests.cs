@@ -14,8 +14,8 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L1, L3-L12, L15, L16 and L18: BootDeviceController on stubs/device.edb against the device
-    /// stand-in, and the rules and error paths the operations rest on.
+    /// BootDeviceController on stubs/device.edb against the device stand-in, and the rules and
+    /// error paths the operations rest on.
     /// </summary>
     public class BootDeviceControllerTests : DeviceTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L21: the plain DeviceController against the device stand-in.
+    /// The plain DeviceController against the device stand-in.
     /// </summary>
     public class DeviceControllerTests : DeviceTest
     {

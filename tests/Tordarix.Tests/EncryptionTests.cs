@@ -8,7 +8,7 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L24: IEncryption strings, byte arrays and files, encrypted and decrypted again.
+    /// IEncryption strings, byte arrays and files, encrypted and decrypted again.
     /// </summary>
     public class EncryptionTests : IDisposable
     {

@@ -7,8 +7,7 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L22: PSR and BLC key files read, changed and written back; BluetoothAddress parsed and
-    /// formatted.
+    /// PSR and BLC key files read, changed and written back; BluetoothAddress parsed and formatted.
     /// </summary>
     public class KeyFileTests : IDisposable
     {

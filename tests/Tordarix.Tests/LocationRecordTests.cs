@@ -5,7 +5,7 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L23: location records from pointer and record bytes and back.
+    /// Location records from pointer and record bytes and back.
     /// </summary>
     public class LocationRecordTests
     {

@@ -15,8 +15,8 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L1 (S3), L2, L15, L17, L25 and L26: the library against the server replacement
-    /// stubs/server, run in this process on the port the library's settings name.
+    /// The library against the server replacement stubs/server, run in this process on the port
+    /// the library's settings name.
     /// </summary>
     public class ServerTests : DeviceTest, IDisposable
     {

@@ -8,8 +8,8 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L19 and L20: TestModeDeviceController and the bench calls of TestModeDevice against the
-    /// device stand-in, trace read back through TraceParser, and the test-mode rules they rest on.
+    /// TestModeDeviceController and the bench calls of TestModeDevice against the device
+    /// stand-in, trace read back through TraceParser, and the test-mode rules they rest on.
     /// </summary>
     public class TestModeTests : DeviceTest
     {

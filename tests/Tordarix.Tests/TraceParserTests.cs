@@ -6,8 +6,7 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L20 (parser part): V1 and V2 trace streams parsed into packets; packets written and parsed
-    /// back.
+    /// V1 and V2 trace streams parsed into packets; packets written and parsed back.
     /// </summary>
     public class TraceParserTests
     {

@@ -8,9 +8,9 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// L4, L5-L7, L13 and L14 for the modules behind the UART (Bluetooth classic, Bluetooth LE,
-    /// GPS): BootDeviceController on stubs/device.edb against the device stand-in, and the error
-    /// paths the Bluetooth operations rest on.
+    /// The modules behind the UART (Bluetooth classic, Bluetooth LE, GPS): BootDeviceController on
+    /// stubs/device.edb against the device stand-in, and the error paths the Bluetooth operations
+    /// rest on.
     /// </summary>
     public class UartModuleTests : DeviceTest
     {
