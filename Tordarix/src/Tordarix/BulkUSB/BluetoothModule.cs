@@ -501,7 +501,7 @@ namespace Tordarix.BulkUSB
         /// First reads the key's size in words, then requests that many words. The value is the
         /// reply payload after its 6-byte header.
         /// </summary>
-        public bool GetPsKey(UInt16 key, out byte[] data, UInt16 store = 0)
+        public bool GetPsKey(UInt16 key, out byte[] data, UInt16 store = BLUETOOTH_STORE)
         {
             ushort length;
             if (!BccmdPsGetSize(key, out length))
