@@ -28,7 +28,6 @@ namespace Tordarix.BulkUSB
         public static DeviceDatabase Open()
         {
             DeviceDatabase db = new DeviceDatabase();
-            string data = string.Empty;
 
             try
             {
@@ -62,7 +61,6 @@ namespace Tordarix.BulkUSB
         public static DeviceDatabase Open(string fileName, string amazonRegion, string s3Bucket)
         {
             DeviceDatabase db = null;
-            string data = string.Empty;
 
             try
             {
