@@ -244,11 +244,11 @@ namespace Tordarix.DriverInstall
 
             // Each package is built as InstallDirectory\<name>\<name>.inf, matching the layout the
             // constructor writes.
-            foreach (string strProtocol in Enum.GetNames(typeof(INF_TYPES)))
+            foreach (string strInfType in Enum.GetNames(typeof(INF_TYPES)))
             {
-                strInfFile = strProtocol + ".inf";
+                strInfFile = strInfType + ".inf";
 
-                string infFilePath = InstallDirectory + "\\" + strProtocol + "\\" + strInfFile;
+                string infFilePath = InstallDirectory + "\\" + strInfType + "\\" + strInfFile;
 
                 if (InstallType == (int)INSTALL_TYPE.INSTALL)
                 {
@@ -315,19 +315,19 @@ namespace Tordarix.DriverInstall
             {
                 if (File.Exists(infFile))
                 {
-                    bool blnSartNoWindow = false;
+                    bool blnChineseUI = false;
                    
                     System.Globalization.CultureInfo currCultureInfo = System.Globalization.CultureInfo.CurrentUICulture;
                     // Simplified and Traditional Chinese UI cultures both get the 0x804 language
                     // switch.
                     if (currCultureInfo.ThreeLetterWindowsLanguageName.Equals("CHS") || currCultureInfo.ThreeLetterWindowsLanguageName.Equals("CHT"))
                     {
-                        blnSartNoWindow = true;
+                        blnChineseUI = true;
                     }
              
                     strCmd = "/c " + INSTALLPath.ToLower();
 
-                    if (blnSartNoWindow)
+                    if (blnChineseUI)
                     {
                         strCmd += " /L 0x804";
                     }
@@ -358,7 +358,7 @@ namespace Tordarix.DriverInstall
         private static string ArgUninstallDriver(string infFile)
         {
             string strArg = string.Empty;
-            bool blnSartNoWindow = false;
+            bool blnChineseUI = false;
 
             try
             {
@@ -369,10 +369,10 @@ namespace Tordarix.DriverInstall
                     System.Globalization.CultureInfo currCultureInfo = System.Globalization.CultureInfo.CurrentUICulture;
                     if (currCultureInfo.ThreeLetterWindowsLanguageName.Equals("CHS") || currCultureInfo.ThreeLetterWindowsLanguageName.Equals("CHT"))
                     {
-                        blnSartNoWindow = true;
+                        blnChineseUI = true;
                     }
 
-                    if (blnSartNoWindow)
+                    if (blnChineseUI)
                     {
                         strArg += " /l 0x804";
                     }
