@@ -252,8 +252,7 @@ namespace Tordarix.DriverInstall
 
                 if (InstallType == (int)INSTALL_TYPE.INSTALL)
                 {
-                    string strArg = ArgInstallDriver(infFilePath);
-                    RunCommand(strArg);
+                    RunCommand(ArgInstallDriver(infFilePath));
                 }
                 else if (InstallType > (int)INSTALL_TYPE.INSTALL)
                 {
