@@ -8,8 +8,8 @@ using Xunit;
 namespace Tordarix.Tests
 {
     /// <summary>
-    /// D1 and D2 of the driver installer, run as Program.Main joins them, against the cmd
-    /// stand-in in stubs/.
+    /// Install and uninstall of the driver installer, run as Program.Main joins them, against the
+    /// cmd stand-in in stubs/.
     /// </summary>
     [Collection("DriverInstall")]
     public class DriverInstallTests : IDisposable
